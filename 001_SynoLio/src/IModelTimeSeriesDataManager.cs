@@ -1,0 +1,14 @@
+using System.Security;
+using SynoLio.Utils;
+using SynoLio.Utils.VectorTypes;
+
+namespace SynoLio
+{
+    /// <summary>
+    /// Holds only the directory where time-series data is stored.
+    /// </summary>
+    public interface IModelTimeSeriesDataManager
+    {
+        string StorageDirPath { get; set; }
+    }
+}

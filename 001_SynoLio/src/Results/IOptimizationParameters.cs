@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using SynoLio.Utils;
+using static SynoLio.Utils.MiscUtilities;
+using static System.StringComparer;
+
+namespace SynoLio.Results
+{
+    /// <summary>
+    /// The parameters an optimizer adjusts.
+    /// </summary>
+    public interface IOptimizationParameters : ICloneable
+    {
+        IList<IOptimizationParameter> Items { get; }
+    }
+}

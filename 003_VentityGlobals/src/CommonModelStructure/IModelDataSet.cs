@@ -1,0 +1,18 @@
+using System;
+
+using JalsaRio;
+
+namespace VentityGlobals.CommonModelStructure
+{
+    public interface IModelDataSet : IModelDataNode, ICloneable
+    {
+        bool IsGlobalDataSet { get; }
+
+        bool IsDefaultDataSet { get; }
+
+        /// <summary>
+        /// The files of the set, kept in a list of unique items.
+        /// </summary>
+        UniqueItemsList<IModelDataSetFile> Files { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace VentityGlobals
+{
+    public interface IModelChangeDescriptor
+    {
+        /// <summary>
+        /// The kind is read-only through this interface.
+        /// </summary>
+        ModelChangeType Kind { get; }
+    }
+}
