@@ -75,7 +75,7 @@ namespace JalsaRio {
             }
             // Stored bounds may come from a screen that is gone, so they are clamped before use.
             FormUtils.EnsureFullyOnScreen(window);
-            if (prefsMap.GetBool(MAXED_KEY)) {
+            if (prefsMap.KeyExists(MAXED_KEY) && prefsMap.GetBool(MAXED_KEY)) {
                 // Maximizing last keeps the restored normal bounds as the size to return to on
                 // un-maximize.
                 window.WindowState = FormWindowState.Maximized;
