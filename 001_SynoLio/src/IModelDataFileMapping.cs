@@ -1,5 +1,4 @@
 using System;
-using SynoLio.Utils.Wrappers;
 
 namespace SynoLio
 {

@@ -1,6 +1,5 @@
 using System.Security;
 using SynoLio.Utils;
-using SynoLio.Utils.VectorTypes;
 
 namespace SynoLio
 {

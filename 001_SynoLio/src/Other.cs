@@ -108,7 +108,18 @@ namespace SynoLio
         /// enum for every token.
         /// </summary>
         EOF,
-        WhiteSpace
+        WhiteSpace,
+        Control,
+        Delay,
+        randomformula,
+        LookupFunctions,
+        IndependentVariable,
+        GeneralFunctions,
+        ConditionalFunctions,
+        Strings,
+        ConstantElements,
+        Definitions,
+        mathformula
     }
 
     /// <summary>

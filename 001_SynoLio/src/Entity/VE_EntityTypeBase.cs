@@ -5,8 +5,6 @@ using System.Linq;
 using SynoLio.Attributes;
 using SynoLio.Model;
 using SynoLio.Variables;
-using SynoLio.DataLog;
-using SynoLio.Entity.EntityTypes;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SynoLio.Model;
 using SynoLio.Naming;
 
 namespace SynoLio.ModelInput

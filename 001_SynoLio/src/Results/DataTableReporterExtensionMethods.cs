@@ -51,7 +51,7 @@ namespace SynoLio.Results
         /// "Collection of ", generated-code prefixes are cut to the type name, and ':', '/', '?',
         /// '*', '[' and ']' are removed.
         /// </summary>
-        public static string MakeLegalName(string entityType, bool forTable)
+        public static string MakeLegalName(this string entityType, bool forTable)
         {
             entityType = Regex.Replace(entityType, @"SynoLio.Collections.VE_Collection`[0-9]*", "Collection of ");
             entityType = Regex.Replace(entityType, @"GeneratedCode.[^\.]*\.([^,]*)[^\]]*", "$1");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SynoLio.Utils;
-using static SynoLio.Utils.MiscUtilities;
 using static System.StringComparer;
 
 namespace SynoLio.Results

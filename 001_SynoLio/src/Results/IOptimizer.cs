@@ -1,6 +1,5 @@
 using System;
 using SynoLio.Utils;
-using static SynoLio.Utils.MiscUtilities;
 using static System.StringComparer;
 
 

@@ -8,7 +8,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using SynoLio;
 using SynoLio.Naming;
-using SynoLio.SensitivityExport;
+using SynoLio.Sensitivity;
 
 namespace SynoLio.Results
 {
@@ -16,7 +16,7 @@ namespace SynoLio.Results
     /// Report objects serialize us and store the results of a model runtime task
     /// </summary>
     [Serializable]
-    public class RuntimeTaskReportSensitivity : RuntimeTaskReportBase
+    public partial class RuntimeTaskReportSensitivity : RuntimeTaskReportBase
     {
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using SynoLio.Simulation.RuntimeConfig;
 
 namespace SynoLio.Sensitivity
 {

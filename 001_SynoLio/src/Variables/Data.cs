@@ -1,6 +1,5 @@
 using System;
 using SynoLio.Entity;
-using SynoLio.ExecutableIf;
 using SynoLio.Model;
 using SynoLio.Utils;
 

@@ -3,10 +3,7 @@ using SynoLio.Attributes;
 using SynoLio.Context;
 using SynoLio.Model;
 using SynoLio.Utils;
-using SynoLio.Utils.FileSerialization;
-using SynoLio.Utils.Validation;
 using SynoLio.Entity;
-using static SynoLio.Utils.MiscUtilities;
 using static System.StringComparer;
 
 namespace SynoLio.Variables

@@ -27,7 +27,8 @@ namespace SynoLio.Variables
         /// <summary>
         /// None keeps every recorded value, despite the name.
         /// </summary>
-        None
+        None,
+        Collected
     }
 
 }
