@@ -1,3 +1,5 @@
+using SynoLio.Variables;
+
 namespace VentityGlobals
 {
     /// <summary>

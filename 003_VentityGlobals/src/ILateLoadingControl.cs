@@ -1,3 +1,5 @@
+using SynoLio.Results;
+
 namespace VentityGlobals
 {
     public interface ILateLoadingControl

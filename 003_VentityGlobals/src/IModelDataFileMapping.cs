@@ -29,7 +29,7 @@ namespace VentityGlobals
         /// <summary>
         /// A single mapping (between Entity Types in the file to Entity Types in the model.
         /// </summary>
-        ListOfMappings Mappings { get; set; }
+        SynoLio.ListOfMappings Mappings { get; set; }
         /// <summary>
         /// Write Data to a file.
         /// </summary>

@@ -1,6 +1,7 @@
 using System;
 
 using JalsaRio;
+using SynoLio.Utils;
 
 namespace VentityGlobals.CommonModelStructure
 {

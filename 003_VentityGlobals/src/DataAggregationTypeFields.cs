@@ -1,0 +1,9 @@
+using SynoLio.Utils;
+
+namespace VentityGlobals
+{
+    public class DataAggregationTypeFields : EnumFieldAttribute
+    {
+        public string AggregationTypeLabel { get; set; }
+    }
+}
