@@ -76,7 +76,7 @@ namespace SynoLio.Model
         private readonly List<VModelRuntimeError> m_modelWarnings = new List<VModelRuntimeError>();
         public int ActiveEndTimeSlice { get; set; }
 
-        public string RunConfigGuid => _task.RunConfigGuid;
+        public string RunConfigGuid => _task?.RunConfigGuid;
 
         public Version Version { get; private set; }
         public string Name { get; private set; }
@@ -193,7 +193,7 @@ namespace SynoLio.Model
             VE_PrimitiveBase.RTModel_CurrentSimDateTime = RTModel_CurrentSimDateTime;
             int lastTimeSlice = RTModel_NumberOfTimeSlices;
 
-            if (Aborted || _task.Aborted)
+            if (Aborted || _task?.Aborted == true)
                 return;
 
             // Slice zero is handled separately. It builds the main collections, loads data
@@ -203,7 +203,7 @@ namespace SynoLio.Model
             // The loop bound is inclusive. Slices 1 through RTModel_NumberOfTimeSlices are
             // processed, so TimeSliceDates must have NumberOfTimeSlices + 1 entries. Abort flags
             // from the model and the task are rechecked before every slice.
-            while (!Aborted && !_task.Aborted && RTModel_CurrentTimeSlice <= lastTimeSlice)
+            while (!Aborted && _task?.Aborted != true && RTModel_CurrentTimeSlice <= lastTimeSlice)
             {
                 RTModel_CurrentSimDateTime = TimeSliceDates[RTModel_CurrentTimeSlice];
                 VE_PrimitiveBase.RTModel_CurrentSimDateTime = RTModel_CurrentSimDateTime;
