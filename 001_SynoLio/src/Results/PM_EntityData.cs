@@ -309,11 +309,12 @@ namespace SynoLio.Results
                 historyTypes = null;
                 return null;
             }
-            // The first variable's length is taken as the slice count for all variables.
+            // The first variable's length is taken as the slice count for all variables; the
+            // arrays hold one more entry than NumberOfTimeSlices.
             var entityTimeSlices = varValues[0].Length;
             resultOffets = new int[numvars];
             historyTypes = new ValueHistoryType[numvars];
-            NumberOfTimeSlices = entityTimeSlices;
+            NumberOfTimeSlices = entityTimeSlices - 1;
             // Slices kept per variable: LastSave - FirstSave + 2 without save times, one fewer
             // with them, e.g. FirstSave 0 and LastSave 9 keep 11 or 10.
             var numSlices = LastSave - FirstSave + 2;

@@ -331,12 +331,12 @@ namespace SynoLio.Results
 
             if (ed == null) return null;
 
-            // Each entity covers a window of the shared time axis. Example: ActiveStart 3 with 5
-            // slices copies global slices 3 through 7.
+            // Each entity covers the shared time axis from its ActiveStart on. Example: ActiveStart
+            // 3 with 11 slices copies global slices 3 through 10.
             var start = ed.ActiveStart;
-            var values = new DateTime[ed.NumberOfTimeSlices];
+            var values = new DateTime[ed.NumberOfTimeSlices - start];
 
-            Array.Copy(ModelData.TimeSlices, start, values, 0, ed.NumberOfTimeSlices);
+            Array.Copy(ModelData.TimeSlices, start, values, 0, values.Length);
 
             return values;
         }
@@ -348,9 +348,9 @@ namespace SynoLio.Results
             if (ed == null) return null;
 
             var start = ed.ActiveStart;
-            var values = new double[ed.NumberOfTimeSlices];
+            var values = new double[ed.NumberOfTimeSlices - start];
 
-            Array.Copy(ModelData.TimeStamp, start, values, 0, ed.NumberOfTimeSlices);
+            Array.Copy(ModelData.TimeStamp, start, values, 0, values.Length);
 
             return values;
         }
