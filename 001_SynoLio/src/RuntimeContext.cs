@@ -131,7 +131,7 @@ namespace SynoLio
                     if (entityTypeInfo.TableLookupIndexDictionary != null && entityTypeInfo.TableLookupIndexDictionary.Any())
                         TableFunctionsByEntityType.Add(normalizedEntity, entityTypeInfo.TableLookupIndexDictionary);
                     if(entityTypeInfo.IsSingular)
-                        SingularEntityHashSet.Add(entityTypeInfo.EntityTypeName);
+                        SingularEntityHashSet.Add(normalizedEntity);
                 }
             }
         }

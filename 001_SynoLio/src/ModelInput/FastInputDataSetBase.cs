@@ -54,7 +54,7 @@ namespace SynoLio.ModelInput
         {
             // Tables[...] returns null when absent, so an existing table under that name is kept
             // and the new one is silently dropped.
-            if (Tables[fastInputDataTable.Name] == null)
+            if (Tables[fastInputDataTable.TableName] == null)
             {
                 Tables.Add(fastInputDataTable);
             }
