@@ -529,7 +529,7 @@ namespace SynoLio.ModelInput
 				var timeString = ModelTimeUtils.ParseTimeValue(timeCellString);
 				var dataEntity = CreateDataEntity(MyRuntimeContext, dataEntityKey, tableLoadInfo.EntityTypeName);
 				// ParseTimeValue must give a numeric string or this throws.
-				var currentTime = double.Parse(timeString);
+				var currentTime = double.Parse(timeString, System.Globalization.CultureInfo.InvariantCulture);
 				foreach (var dataColumnInfo in tableLoadInfo.DataColumnInfos)
 				{
 					var cellData = dataRow[dataColumnInfo.ColumnIndex];
