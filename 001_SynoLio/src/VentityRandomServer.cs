@@ -170,7 +170,7 @@ namespace SynoLio
 
 		public double Random_NegativeBinomial(double p, double n)
 		{
-			return MathNet.Numerics.Distributions.NegativeBinomial.Sample(this.randomSource, p, n);
+			return MathNet.Numerics.Distributions.NegativeBinomial.Sample(this.randomSource, n, p);
 		}
 
 		/// <summary>

@@ -197,11 +197,11 @@ namespace SynoLio.Results
 
         public override bool Equals(object obj)
         {
-            var other = obj as OptimizationParameters;
+            var other = obj as SensitivityParameters;
             return other != null && Equals(other);
         }
 
-        protected bool Equals(OptimizationParameters other)
+        protected bool Equals(SensitivityParameters other)
         {
             if (Items == null)
                 return other.Items == null;
@@ -261,6 +261,11 @@ namespace SynoLio.Results
                 EntityID = EntityID,
                 Distribution = Distribution?.Clone() as ISensitivityDistribution
             };
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as SensitivityParameter);
         }
 
         protected bool Equals(SensitivityParameter other)
@@ -457,7 +462,7 @@ namespace SynoLio.Results
             var alpha = p[2];
             var beta = p[3];
 
-            return sensitivityRandomServer.Random_NegativeBinomial(alpha, beta);
+            return sensitivityRandomServer.Random_Beta(alpha, beta);
         }
 
         public override object Clone() => new SensitivityDistributionBeta() { Params = Params.ToArray() };

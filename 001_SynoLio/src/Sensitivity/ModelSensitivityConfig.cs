@@ -190,6 +190,11 @@ namespace SynoLio.Sensitivity
             };
         }
 
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as SensitivityParameter);
+        }
+
         protected bool Equals(SensitivityParameter other)
         {
             if (other == null)

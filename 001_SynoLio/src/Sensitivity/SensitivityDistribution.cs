@@ -178,7 +178,7 @@ namespace SynoLio.Sensitivity
             var a = p[2];
             var b = p[3];
 
-            return sensitivityRandomServer.Random_NegativeBinomial(a, b);
+            return sensitivityRandomServer.Random_Beta(a, b);
         }
 
         public override object Clone()

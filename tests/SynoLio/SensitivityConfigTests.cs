@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using SynoLio;
+using SynoLio.Results;
+using Xunit;
+using Sens = SynoLio.Sensitivity;
+
+namespace VentityTests.SynoLio
+{
+    public class SensitivityConfigTests
+    {
+        // Min, Max, then the type's own parameters, and the range every draw must fall in.
+        private static readonly (SensitivityDistributionType type, double[] p, double low, double high)[] Cases =
+        {
+            (SensitivityDistributionType.Uniform, new[] { 2.0, 6 }, 2, 6),
+            (SensitivityDistributionType.Normal, new[] { 0.0, 10, 5, 1 }, 0, 10),
+            (SensitivityDistributionType.Binomial, new[] { 0.0, 0, 0.5, 4 }, 0, 4),
+            (SensitivityDistributionType.NegativeBinomial, new[] { 0.0, 0, 0.5, 3 }, 0, 1000),
+            (SensitivityDistributionType.Exponential, new[] { 0.0, 0, 2 }, 0, 1000),
+            (SensitivityDistributionType.Poisson, new[] { 0.0, 0, 3 }, 0, 1000),
+            (SensitivityDistributionType.Gamma, new[] { 0.0, 0, 2, 1 }, 0, 1000),
+            (SensitivityDistributionType.Triangular, new[] { 0.0, 0, 1, 3, 2 }, 1, 3),
+            (SensitivityDistributionType.Beta, new[] { 0.0, 0, 2, 5 }, 0, 1),
+            (SensitivityDistributionType.Weibull, new[] { 0.0, 0, 2, 1 }, 0, 1000),
+            (SensitivityDistributionType.Vector, new[] { 1.0, 2, 0.5 }, 1, 2),
+        };
+
+        [Fact]
+        public void EveryDistributionDrawsItsValuesFromASeededServer()
+        {
+            foreach (var (type, p, low, high) in Cases)
+            {
+                var results = SensitivityDistributionBase.GetDistribution(type);
+                var sens = Sens.SensitivityDistributionBase.GetDistribution((Sens.SensitivityDistributionType)Enum.Parse(typeof(Sens.SensitivityDistributionType), type.ToString()));
+                foreach (var (parameters, draw) in new (double[], Func<double[], VentityRandomServer, double>)[] { (results.Params, results.GetValue), (sens.Params, sens.GetValue) })
+                {
+                    Array.Copy(p, parameters, p.Length);
+                    var first = new VentityRandomServer(5);
+                    var second = new VentityRandomServer(5);
+                    var draws = Enumerable.Range(0, 50).Select(i => draw(parameters, first)).ToArray();
+                    Assert.All(draws, d => Assert.InRange(d, low, high));
+                    Assert.True(draws.Distinct().Count() > 1, type + " draws one value only");
+                    if (type != SensitivityDistributionType.Vector)
+                    {
+                        Assert.Equal(draws, Enumerable.Range(0, 50).Select(i => draw(parameters, second)));
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ClonedConfigsAreEqualAndEditsMakeThemDiffer()
+        {
+            var config = new ModelSensitivityConfig("s");
+            config.Parameters.Items.Add(new SensitivityParameter { EntityType = "MGT Event", Variable = "Level", Distribution = SensitivityDistributionBase.GetDistribution(SensitivityDistributionType.Beta) });
+            var clone = (ModelSensitivityConfig)config.Clone();
+            Assert.Equal(config.Parameters, clone.Parameters);
+            Assert.Equal("MGT_Event", clone.Parameters.Items[0].NormalizedEntityType);
+            clone.Parameters.Items[0].Distribution.Params[2] = 3;
+            Assert.NotEqual(config.Parameters, clone.Parameters);
+
+            var other = new Sens.ModelSensitivityConfig("s");
+            other.Parameters.Items.Add(new Sens.SensitivityParameter { EntityType = "Tank", Variable = "Level" });
+            var otherClone = (Sens.ModelSensitivityConfig)other.Clone();
+            Assert.Equal(other.Parameters, otherClone.Parameters);
+            otherClone.Parameters.Items[0].EntityID = "T1";
+            Assert.NotEqual(other.Parameters, otherClone.Parameters);
+        }
+    }
+}
