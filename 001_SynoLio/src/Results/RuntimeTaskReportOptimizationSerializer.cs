@@ -77,10 +77,10 @@ namespace SynoLio.Results
 
                     foreach (var field in rep.FieldInfos)
                     {
-                        binaryWriter.Write(field.EntityType);
-                        binaryWriter.Write(field.EntityName);
-                        binaryWriter.Write(field.VariableName);
-                        binaryWriter.Write(field.DisplayName);
+                        binaryWriter.Write(field.EntityType ?? string.Empty);
+                        binaryWriter.Write(field.EntityName ?? string.Empty);
+                        binaryWriter.Write(field.VariableName ?? string.Empty);
+                        binaryWriter.Write(field.DisplayName ?? string.Empty);
                     }
 
                     // A null record list is written as a count of zero, so on load it comes back
