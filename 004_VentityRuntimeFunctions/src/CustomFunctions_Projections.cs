@@ -118,7 +118,18 @@ namespace VentityRuntimeFunctions
             // string.
             DateTime queryDateTime = DateTime.Parse(datetimestring);
 
-            return -1;
+            // The slice is the last one starting at or before the date; a date before the first
+            // slice or after the last gives -1.
+            int index = Array.BinarySearch(timeSliceDates, queryDateTime);
+            if (index < 0)
+            {
+                index = ~index - 1;
+                if (index < 0 || index == timeSliceDates.Length - 1)
+                {
+                    return -1;
+                }
+            }
+            return index;
         }
 
         [VentityFuncSpecAttribute("SMOOTHI", "Returns an exponential smooth of the input", "SMOOTHI(input, delay time, initial value)", ObjectIdentifierType.Delay)]

@@ -126,9 +126,14 @@ namespace VentityRuntimeFunctions
             // The index is |z| * 100. For example, z = 1.234 gives temp 123.4, so x = 123 and the
             // fraction is 0.4.
             double temp = Math.Abs((value - mean) * 100 / standardDeviation);
-            int x = (int)temp;
+            if (double.IsNaN(temp))
+            {
+                return double.NaN;
+            }
             // Beyond 5 standard deviations the probability saturates at 0 or 1; this also keeps x
-            // + 2 inside the table.
+            // + 2 inside the table. The test is made before the cast, which would overflow for
+            // infinite or huge values.
+            int x = temp > 500 ? 501 : (int)temp;
             if (x > 500)
             {
                 if (value < mean)

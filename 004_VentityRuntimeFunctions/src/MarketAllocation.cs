@@ -246,6 +246,10 @@ namespace VentityRuntimeFunctions
 
                 if (Math.Abs(difference) < tolerance)
                 {
+                    // Demand and supply balance at this price, so the blocks sitting exactly at
+                    // it are filled in full.
+                    demandfactor = 1;
+                    supplyfactor = 1;
                     break;
                 }
 

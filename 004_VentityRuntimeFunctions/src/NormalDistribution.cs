@@ -82,9 +82,14 @@ namespace VentityRuntimeFunctions
             // The table is symmetric, so only |z| is looked up, scaled by 100. Example: price 12,
             // mean 10, deviation 2 gives z = 100, which means z = 1.
             double z = Math.Abs(price - mean) * 100.0 / stdev;
-            int nz = (int)z;
+            if (double.IsNaN(z))
+            {
+                return double.NaN;
+            }
             // The cutoff of 500 is what keeps nz + 2 inside the table; raising it needs more
-            // entries.
+            // entries. It is applied before the cast, which would overflow for infinite or huge
+            // values.
+            int nz = z > 500 ? 501 : (int)z;
             if (nz > 500)
             {
                 if (price < mean)
