@@ -187,7 +187,7 @@ namespace VentityGlobals
     {
         public static double sample(double p, double n)
         {
-            return Convert.ToDouble(MathNet.Numerics.Distributions.NegativeBinomial.Sample(VentityGlobals.DistroRandomSource.Instance.StandardSource, p, n));
+            return Convert.ToDouble(MathNet.Numerics.Distributions.NegativeBinomial.Sample(VentityGlobals.DistroRandomSource.Instance.StandardSource, n, p));
         }
     }
 
