@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using VentityImpl;
 using System.Linq;
 using Primitives = SynoLio;
@@ -16,6 +17,9 @@ namespace VentityAPI
 	{
 		//A container for Ventity sessions
 		private readonly Dictionary<int, ModelSession> _sessions = new Dictionary<int, ModelSession>();
+
+		// Ids are never reused, so an ended session's id stays unknown.
+		private int _nextSessionId;
 
 		/// <summary>
 		/// This is set only by a successful LoadModel, and RunModel reads it.
@@ -37,7 +41,9 @@ namespace VentityAPI
         /// </returns>
         public int StartNewSession()
         {
-            return 0;
+            var session = new ModelSession { ID = _nextSessionId++ };
+            _sessions.Add(session.ID, session);
+            return session.ID;
         }
 
 		/// <summary>
@@ -46,12 +52,13 @@ namespace VentityAPI
 		/// <param name="sessionId"></param>
 		public void EndSession(int sessionId)
 		{
-
+			_sessions.Remove(sessionId);
 		}
 
 		private ModelSession GetSession(int sessionId)
 		{
-			return null;
+			_sessions.TryGetValue(sessionId, out var session);
+			return session;
 		}
 
         /// <summary>
@@ -80,8 +87,23 @@ namespace VentityAPI
 			// The document is held on this instance rather than in a session, so a later load
 			// replaces it for every session id.
 			MyModelDocument = modelDocument;
-			
+			var session = GetSession(sessionid);
+			if (session != null)
+			{
+				session.ModelName = modelDocument.ModelObj.Name;
+				session.ModelDir = modelDocument.ModelObj.Folder;
+				session.ModelFullPath = modelDocument.ModelObj.ModelFilePath;
+			}
+
 			return 1;
+		}
+
+	    /// <summary>
+	    /// Executes the loaded model, as RunModel(sessionid, null) with no parameters does.
+	    /// </summary>
+		public int RunModel(int sessionid)
+		{
+			return RunModel(sessionid, (string[])null);
 		}
 
 	    /// <summary>
@@ -484,7 +506,14 @@ namespace VentityAPI
 		/// <returns></returns>
 		public string[] GetResultNames(int sessionid)
 		{
-			return null;
+			// The results of a loaded model are the result files in its folder.
+			ModelSession session = GetSession(sessionid);
+			if (session?.ModelDir == null)
+			{
+				return null;
+			}
+			return Directory.GetFiles(session.ModelDir, "*." + ScenarioResultSerializer.FileExtension)
+				.Select(Path.GetFileNameWithoutExtension).OrderBy(name => name).ToArray();
         }
 
 
@@ -567,7 +596,12 @@ namespace VentityAPI
 		private ScenarioResult GetResult(int sessionid, string resultname)
 		{
 			ModelSession session = GetSession(sessionid);
-			return null;
+			if (session?.ModelDir == null || resultname == null)
+			{
+				return null;
+			}
+			string path = Path.Combine(session.ModelDir, resultname + "." + ScenarioResultSerializer.FileExtension);
+			return File.Exists(path) ? ScenarioResultSerializer.LoadFromFileBinary(path, true) : null;
 		}
 	}
 

@@ -1,9 +1,11 @@
-// Runs the example tank model through a VentitySession and prints a tank's level over time.
+// Runs the example tank model through a VentitySession, prints a tank's level over time, saves the
+// result beside the model file, then reads it back through the batch API (VentitySingle).
 using System;
 using System.IO;
 using System.Threading;
 using GeneratedCode.TankModel;
 using SynoLio.Sessions;
+using VentityAPI;
 
 namespace TankRun
 {
@@ -30,9 +32,25 @@ namespace TankRun
                 Console.WriteLine($"Time {times[i]}: Level {levels[i]}");
             }
 
-            var path = Path.Combine(args.Length > 0 ? args[0] : Path.GetTempPath(), "TankRun.vsr");
-            session.SaveResultToFile(run, path);
-            Console.WriteLine("Saved " + path);
+            // The model file is the compiled model; its results are the .vsr files beside it.
+            var modelFile = typeof(TankModelGlobals).Assembly.Location;
+            var modelFolder = Path.GetDirectoryName(modelFile);
+            session.SaveResultToFile(run, Path.Combine(modelFolder, "TankRun.vsr"));
+
+            var api = new VentitySingle();
+            var id = api.StartNewSession();
+            api.LoadModel(id, modelFile);
+            api.RunModel(id);
+            Console.WriteLine("Results: " + string.Join(", ", api.GetResultNames(id)));
+            Console.WriteLine("T1 Level: " + string.Join(" ", api.GetResultsOneVariable(id, "TankRun", "Tank", "T1", "Level")));
+            foreach (var values in api.GetResultsForVariableAllEntities(id, "TankRun", "Tank", "Inflow"))
+            {
+                Console.WriteLine("Inflow of a tank: " + string.Join(" ", values));
+            }
+
+            var csv = Path.Combine(args.Length > 0 ? args[0] : Path.GetTempPath(), "TankRun.csv");
+            api.ExportResultAs(id, "TankRun", csv, "csv");
+            Console.WriteLine("Exported " + csv);
             return 0;
         }
     }
