@@ -15,8 +15,8 @@ namespace VentityTests.JalsaRio
 
             Assert.Equal("15e2b0d3c33891ebb0f1ef609ec419420c20e320ce94c65fbc8c3312448eb225", FileUtils.GetSha256(path));
             Assert.Equal("cbf43926", FileUtils.GetCrcHash(path));
-            Assert.Equal(16, FileUtils.GetXxHash(path).Length);
-            Assert.Equal(FileUtils.GetXxHash(path), FileUtils.GetXxHash(path));
+            // XXH64 with seed 0 is 0x8cb841db40e6ae83; the bytes come little-endian first.
+            Assert.Equal("83aee640db41b88c", FileUtils.GetXxHash(path));
         }
 
         [Fact]
