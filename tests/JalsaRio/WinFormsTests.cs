@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -63,6 +64,26 @@ namespace VentityTests.JalsaRio
                 Assert.Equal(FormWindowState.Normal, form.WindowState);
                 FormUtils.PositionFromSettings(form, new StorableMap());
             }
+        }
+    
+        [Fact]
+        public void TheFolderPickerOpensAndACancelGivesNull()
+        {
+            var opened = false;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 300 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        opened = true;
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                Assert.Null(FileUtils.ShowFolderSelectDialog("Pick a folder", System.IO.Path.GetTempPath()));
+            }
+            Assert.True(opened);
         }
     }
 }
