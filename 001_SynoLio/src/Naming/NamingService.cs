@@ -3,7 +3,7 @@ namespace SynoLio.Naming
     /// <summary>
     /// Names of collections at runtime. A collection of an entity type is shown as the type name
     /// with a bracketed part ("Soldiers[]", "Soldiers[Unit]"); its variable on the owning type is
-    /// COLLECTION_VAR_PREFIX plus the type name ("Soldiers_.PSoldiers_by_Unit").
+    /// COLLECTION_VAR_PREFIX plus the type name ("Soldiers_.Collection_Soldiers_by_Unit").
     /// </summary>
     public static class NamingService
     {
