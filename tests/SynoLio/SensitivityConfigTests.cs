@@ -44,6 +44,10 @@ namespace VentityTests.SynoLio
                     {
                         Assert.Equal(draws, Enumerable.Range(0, 50).Select(i => draw(parameters, second)));
                     }
+                    else
+                    {
+                        Assert.Equal(new[] { 1.0, 1.5, 2, 1, 1.5, 2 }, draws.Take(6));
+                    }
                 }
             }
         }
@@ -51,20 +55,33 @@ namespace VentityTests.SynoLio
         [Fact]
         public void ClonedConfigsAreEqualAndEditsMakeThemDiffer()
         {
-            var config = new ModelSensitivityConfig("s");
+            var config = new ModelSensitivityConfig("s") { Settings = new SensitivitySettings { Seed = 1234, MaxSamples = 64 } };
             config.Parameters.Items.Add(new SensitivityParameter { EntityType = "MGT Event", Variable = "Level", Distribution = SensitivityDistributionBase.GetDistribution(SensitivityDistributionType.Beta) });
             var clone = (ModelSensitivityConfig)config.Clone();
             Assert.Equal(config.Parameters, clone.Parameters);
+            Assert.Equal<(int?, int)>((1234, 64), (clone.Settings.Seed, clone.Settings.MaxSamples));
             Assert.Equal("MGT_Event", clone.Parameters.Items[0].NormalizedEntityType);
             clone.Parameters.Items[0].Distribution.Params[2] = 3;
             Assert.NotEqual(config.Parameters, clone.Parameters);
 
-            var other = new Sens.ModelSensitivityConfig("s");
+            var other = new Sens.ModelSensitivityConfig("s") { Settings = new Sens.SensitivitySettings { Seed = 1234, MaxSamples = 64 } };
             other.Parameters.Items.Add(new Sens.SensitivityParameter { EntityType = "Tank", Variable = "Level" });
             var otherClone = (Sens.ModelSensitivityConfig)other.Clone();
             Assert.Equal(other.Parameters, otherClone.Parameters);
+            Assert.Equal<(int?, int)>((1234, 64), (otherClone.Settings.Seed, otherClone.Settings.MaxSamples));
             otherClone.Parameters.Items[0].EntityID = "T1";
             Assert.NotEqual(other.Parameters, otherClone.Parameters);
+
+            // The list hashes are wrapping sums of the item hashes, so a long list must not throw.
+            var optimization = new ModelOptimizationConfig("o");
+            foreach (var name in Enumerable.Range(0, 100).Select(i => "V" + i))
+            {
+                config.Parameters.Items.Add(new SensitivityParameter { EntityType = "Tank", Variable = name });
+                other.Parameters.Items.Add(new Sens.SensitivityParameter { EntityType = "Tank", Variable = name });
+                optimization.Parameters.Items.Add(new OptimizationParameter { EntityType = "Tank", Variable = name });
+                optimization.Payoff.Items.Add(new PayoffItem { EntityType = "Tank", Variable = name });
+            }
+            Assert.All(new object[] { config.Parameters, other.Parameters, optimization.Parameters, optimization.Payoff }, list => Assert.Null(Record.Exception(() => list.GetHashCode())));
         }
     }
 }

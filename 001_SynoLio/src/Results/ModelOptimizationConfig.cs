@@ -180,7 +180,7 @@ namespace SynoLio.Results
         {
             // Items.GetHashCode is the list's reference hash, so two equal payoffs can give
             // different hash codes.
-            return Items != null ? Items.GetHashCode() + Items.Sum(item => item.GetHashCode()) : 0;
+            return Items != null ? Items.GetHashCode() + Items.Aggregate(0, (sum, item) => unchecked(sum + item.GetHashCode())) : 0;
         }
 
         /// <summary>
@@ -266,11 +266,11 @@ namespace SynoLio.Results
 
         /// <summary>
         /// The hash is the sum of item hashes, so it ignores order although Equals does not; the
-        /// sum may overflow, which wraps unless overflow checking is on.
+        /// sum wraps on overflow.
         /// </summary>
         public override int GetHashCode()
         {
-            return Items?.ToArray()?.Sum(item => item.GetHashCode()) ?? 0;
+            return Items?.ToArray()?.Aggregate(0, (sum, item) => unchecked(sum + item.GetHashCode())) ?? 0;
         }
 
         public IList<IOptimizationParameter> Items { get; set; } = new List<IOptimizationParameter>();

@@ -51,6 +51,7 @@ namespace SynoLio.Results
             {
                 Version = Version,
                 Parameters = (ISensitivityParameters)Parameters.Clone(),
+                Settings = (ISensitivitySettings)Settings.Clone(),
                 TimeCfg = (ISensitivityTimeConfig)TimeCfg.Clone(),
                 ResultsCfg = (ISensitivityResultsConfig)ResultsCfg.Clone()
             };
@@ -219,8 +220,8 @@ namespace SynoLio.Results
         public override int GetHashCode()
         {
             // A sum does not depend on order, so the same items in a different order give the same
-            // hash. A null list hashes to 0.
-            return Items?.ToArray().Sum(item => item.GetHashCode()) ?? 0;
+            // hash; it wraps on overflow. A null list hashes to 0.
+            return Items?.ToArray().Aggregate(0, (sum, item) => unchecked(sum + item.GetHashCode())) ?? 0;
         }
 
     }
@@ -410,12 +411,12 @@ namespace SynoLio.Results
             // it is read. For example, start 0, end 1 and Increment 0.25 give 0, 0.25, 0.5, 0.75
             // and 1. The next would be 1.25, which is past end.
             var next = start + Increment * _currIndex++;
-            // Stepping past end returns start and sets the counter back to 0, so the sequence
-            // wraps instead of leaving the range.
+            // Stepping past end returns start and sets the counter to 1, so the sequence wraps
+            // instead of leaving the range and the next value is start plus Increment.
             if (next > end)
             {
                 next = start;
-                _currIndex = 0;
+                _currIndex = 1;
             }
 
             return next;

@@ -40,6 +40,7 @@ namespace SynoLio.Sensitivity
             {
                 Version = Version,
                 Parameters = (ISensitivityParameters) Parameters.Clone(),
+                Settings = (ISensitivitySettings) Settings.Clone(),
                 ResultsCfg = (ISensitivityResultsConfig) ResultsCfg.Clone()
             };
         }
@@ -157,7 +158,7 @@ namespace SynoLio.Sensitivity
         }
         public override int GetHashCode()
         {
-            return Items?.ToArray()?.Sum(item => item.GetHashCode()) ?? 0;
+            return Items?.ToArray()?.Aggregate(0, (sum, item) => unchecked(sum + item.GetHashCode())) ?? 0;
         }
     }
 

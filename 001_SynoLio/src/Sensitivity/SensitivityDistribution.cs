@@ -111,7 +111,7 @@ namespace SynoLio.Sensitivity
             if (val > max)
             {
                 val = min;
-                _currIndex = 0;
+                _currIndex = 1;
             }
 
             return val;
