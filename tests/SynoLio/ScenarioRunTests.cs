@@ -39,6 +39,7 @@ namespace VentityTests.SynoLio
             var session = TankSession.NewRelative();
             session.AddInputData(TankSession.Tanks("T1", "North", 10.0));
             session.SetVariableValue("Tank", "T1", "Inflow", 3);
+            session.SetVariableValue("Pump", "P1", "Level", 1);
             var changed = TankSession.Run(session);
             session.ResetParameters();
             var reset = TankSession.Run(session);

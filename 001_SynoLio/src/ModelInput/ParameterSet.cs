@@ -91,6 +91,7 @@ namespace SynoLio.ModelInput
 				var normalizedEntityType = VarNameNormalizer.FromUserInputForm(parameterSetItem.EntityType, false);
 				var entity = modelInputData.CreateNewFastEntityRecord(myRuntimeContext, time, calendarTime, dictionaryOfKeys
 					, normalizedEntityType, 0);
+				if (entity == null) continue;
 				var namesList = parameterSetItem.EntityName.Split('|').ToList();
 				var entityKeyUid = ModelInputData.CalculateUid(myRuntimeContext.RuntimeUIDManager, myRuntimeContext.RuntimeStringManager, namesList);
 				entity.EntityUID = entityKeyUid;
