@@ -53,6 +53,7 @@ namespace VentityTests.VentityRuntimeFunctions
         {
             Assert.Equal(0.5, F.NormalCDF(10, 10, 2), 6);
             Assert.Equal(0.841345, F.NormalCDF(12, 10, 2), 4);
+            Assert.Equal(0.629300019, F.NormalCDF(33, 0, 100), 9);
             Assert.Equal(1 - 0.841345, F.NormalCDF(8, 10, 2), 4);
             Assert.Equal(1, F.NormalCDF(1e300, 10, 2));
             Assert.Equal(0, F.NormalCDF(double.NegativeInfinity, 10, 2));
@@ -111,6 +112,7 @@ namespace VentityTests.VentityRuntimeFunctions
         public void NormalDistributionTable()
         {
             Assert.Equal(0.841345, NormalDistribution.CumulativeDensity(12, 10, 2), 4);
+            Assert.Equal(0.629300019, NormalDistribution.CumulativeDensity(33, 0, 100), 9);
             Assert.Equal(0.5 * 8, NormalDistribution.CumulativeDensityQuantity(10, 10, 2, 8), 6);
             Assert.Equal(0.158655 * 8, NormalDistribution.RemainingDensityQuantity(12, 10, 2, 8), 4);
             Assert.Equal(1, NormalDistribution.CumulativeDensity(double.PositiveInfinity, 10, 2));
