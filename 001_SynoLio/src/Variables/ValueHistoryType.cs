@@ -16,8 +16,8 @@ namespace SynoLio.Variables
     public enum ValueHistoryType
     {
         /// <summary>
-        /// Data is listed in the enum but not in the summary above, which describes only the other
-        /// five.
+        /// Data and Collected are listed in the enum but not in the summary above, which describes
+        /// only the other five.
         /// </summary>
         Constant,
         Interval,
