@@ -25,14 +25,17 @@ namespace SynoLio
     /// </summary>
     public void ReadXml(XmlReader reader)
     {
+      // An empty list is written as <Mappings />, which has no end tag to read.
+      var isEmpty = reader.IsEmptyElement;
       reader.ReadStartElement("Mappings");
+      if (isEmpty) return;
       while (reader.IsStartElement("IEntityTypeMapping"))
       {
         var mappingType = Type.GetType(reader.GetAttribute("AssemblyQualifiedName"));
-        // Rejects resolved types that are not concrete IEntityTypeMapping implementations before
-        // anything is deserialized.
-        if (mappingType != null && (!typeof(IEntityTypeMapping).IsAssignableFrom(mappingType) || mappingType.IsAbstract || mappingType.IsInterface))
-          throw new XmlException("The type '" + mappingType.AssemblyQualifiedName + "' is not an entity type mapping.");
+        // Rejects types that do not resolve or are not concrete IEntityTypeMapping
+        // implementations before anything is deserialized.
+        if (mappingType == null || !typeof(IEntityTypeMapping).IsAssignableFrom(mappingType) || mappingType.IsAbstract || mappingType.IsInterface)
+          throw new XmlException("The type '" + reader.GetAttribute("AssemblyQualifiedName") + "' is not an entity type mapping.");
         var serializer = new XmlSerializer(mappingType);
         reader.ReadStartElement("IEntityTypeMapping");
         Add((IEntityTypeMapping) serializer.Deserialize(reader));

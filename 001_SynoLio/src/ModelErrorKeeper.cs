@@ -115,7 +115,7 @@ namespace SynoLio
     /// </summary>
     public void ClearErrorsWhere(Func<VModelError, bool> condition)
     {
-      var errorsToClear = _errorList.Where(condition).ToList();
+      var errorsToClear = AllErrors.Where(condition).ToList();
       if (errorsToClear.Any())
       {
         lock(_errorList)

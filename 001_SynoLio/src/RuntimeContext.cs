@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using SynoLio.Entity;
@@ -141,7 +142,9 @@ namespace SynoLio
     public class StringManager{
         private Dictionary<int, string> normalizedNamesDictionary = new Dictionary<int, string>();
         private int nextIndexValue;
-        private Dictionary<string, int> NamesToIndexDictionary = new Dictionary<string, int>();
+        // Concurrent, so the lookup outside the lock in GetStringIndex is safe while another
+        // thread adds a name.
+        private IDictionary<string, int> NamesToIndexDictionary = new ConcurrentDictionary<string, int>();
         public string[] UserVisibleText = new string[1000];
         public int arraySize;
         private readonly object lockString = new object();

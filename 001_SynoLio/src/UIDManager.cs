@@ -30,6 +30,10 @@ namespace SynoLio
 		/// manager.
 		/// </summary>
 		private uint nextUID;
+		/// <summary>
+		/// Every new multi-key UID is taken, and its parts recorded, under this one lock.
+		/// </summary>
+		private readonly object nextUIDLock = new object();
 
 		public UIDManager(RuntimeContext runtimeContext)
 		{
@@ -79,12 +83,12 @@ namespace SynoLio
 			if (!dic.TryGetValue(key2, out uid))
 			{
 				if (key2 < 0) return FindUID(key1, 0);
-				lock (dic)
+				lock (nextUIDLock)
 				{
 					if (!dic.TryGetValue(key2, out uid))
 					{
-						// Taken under the lock of this inner dictionary only, so calls through
-						// different inner dictionaries can increment the counter at the same time.
+						// The counter and the parts maps are shared by every key form, so they
+						// are only changed under the common lock.
 						uid = this.nextUID++;
 						dic.Add(key2, uid);
 						// Records the reverse mapping so TwoKeyTuple and UIDName can rebuild the
@@ -134,7 +138,7 @@ namespace SynoLio
 			if (!dic2.TryGetValue(key3, out uid))
 			{
 				if (key3 < 0) return FindUID(key1, key2, 0);
-				lock (dic2)
+				lock (nextUIDLock)
 				{
 					if (!dic2.TryGetValue(key3, out uid))
 					{
@@ -202,7 +206,7 @@ namespace SynoLio
 			if (!dic3.TryGetValue(key4, out uid))
 			{
 				if (key4 < 0) return FindUID(key1, key2, key3, 0);
-				lock (dic3)
+				lock (nextUIDLock)
 				{
 					if (!dic3.TryGetValue(key4, out uid))
 					{

@@ -56,6 +56,23 @@ namespace VentityTests.SynoLio
             dataSet.AddFastInputDataTable(new FastInputDataTableBase("Tank"));
             dataSet.AddFastInputDataTable(new FastInputDataTableBase("Pump"));
             Assert.Equal(new[] { "Pump", "Tank" }, dataSet.EntityTypeNames.OrderBy(n => n));
+
+            var path = System.IO.Path.GetTempFileName();
+            dataSet.WriteData(path);
+            var read = new FastInputDataSetBase("read");
+            read.ReadData(path);
+            var readXls = new FastInputDataSetBase("read");
+            readXls.ReadXLSData(path);
+            Assert.All(new[] { read, readXls }, set => Assert.Equal(new[] { "Pump", "Tank" }, set.EntityTypeNames.OrderBy(n => n)));
+        }
+
+        [Fact]
+        public void AnEmptyMappingListReadsBack()
+        {
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(global::SynoLio.ListOfMappings), new System.Xml.Serialization.XmlRootAttribute("Mappings"));
+            var text = new System.IO.StringWriter();
+            serializer.Serialize(text, new global::SynoLio.ListOfMappings());
+            Assert.Empty((global::SynoLio.ListOfMappings)serializer.Deserialize(new System.IO.StringReader(text.ToString())));
         }
     
         [Fact]

@@ -22,6 +22,7 @@ namespace VentityTests.SynoLio
             var clone = (ModelOptimizationConfig)config.Clone();
             Assert.Equal(config.Parameters, clone.Parameters);
             Assert.Equal(config.Payoff, clone.Payoff);
+            Assert.Equal(config.Payoff.GetHashCode(), clone.Payoff.GetHashCode());
             Assert.Equal(config.Optimizer, clone.Optimizer);
             clone.Parameters.Items[0].Max = 20;
             clone.Payoff.Items[0].Weight = 2;

@@ -53,12 +53,26 @@ namespace VentityTests.SynoLio
         }
 
         [Fact]
+        public void ANormalDrawKeepsToTheBoundsItIsGiven()
+        {
+            var results = SensitivityDistributionBase.GetDistribution(SensitivityDistributionType.Normal);
+            var sens = Sens.SensitivityDistributionBase.GetDistribution(Sens.SensitivityDistributionType.Normal);
+            results.Params[1] = sens.Params[1] = 100;
+            var server = new VentityRandomServer(3);
+            foreach (var draw in new Func<double[], VentityRandomServer, double>[] { results.GetValue, sens.GetValue })
+            {
+                Assert.All(Enumerable.Range(0, 50).Select(i => draw(new[] { 4.5, 5.5, 5, 1 }, server)), d => Assert.InRange(d, 4.5, 5.5));
+            }
+        }
+
+        [Fact]
         public void ClonedConfigsAreEqualAndEditsMakeThemDiffer()
         {
             var config = new ModelSensitivityConfig("s") { Settings = new SensitivitySettings { Seed = 1234, MaxSamples = 64 } };
             config.Parameters.Items.Add(new SensitivityParameter { EntityType = "MGT Event", Variable = "Level", Distribution = SensitivityDistributionBase.GetDistribution(SensitivityDistributionType.Beta) });
             var clone = (ModelSensitivityConfig)config.Clone();
             Assert.Equal(config.Parameters, clone.Parameters);
+            Assert.Equal(config.Parameters.GetHashCode(), clone.Parameters.GetHashCode());
             Assert.Equal<(int?, int)>((1234, 64), (clone.Settings.Seed, clone.Settings.MaxSamples));
             Assert.Equal("MGT_Event", clone.Parameters.Items[0].NormalizedEntityType);
             clone.Parameters.Items[0].Distribution.Params[2] = 3;
@@ -68,6 +82,7 @@ namespace VentityTests.SynoLio
             other.Parameters.Items.Add(new Sens.SensitivityParameter { EntityType = "Tank", Variable = "Level" });
             var otherClone = (Sens.ModelSensitivityConfig)other.Clone();
             Assert.Equal(other.Parameters, otherClone.Parameters);
+            Assert.Equal(other.Parameters.GetHashCode(), otherClone.Parameters.GetHashCode());
             Assert.Equal<(int?, int)>((1234, 64), (otherClone.Settings.Seed, otherClone.Settings.MaxSamples));
             otherClone.Parameters.Items[0].EntityID = "T1";
             Assert.NotEqual(other.Parameters, otherClone.Parameters);

@@ -26,8 +26,9 @@ namespace VentityTests.SynoLio
             var saved = Path.GetTempFileName();
             RuntimeTaskReportSensitivitySerializer.SaveToFile(report, saved, true);
 
+            // The path already holds an earlier report's file, which the new one replaces.
             var streamed = Path.GetTempFileName();
-            File.Delete(streamed);
+            RuntimeTaskReportSensitivitySerializer.SaveToFile(NewReport(), streamed, true);
             report.CreateOutputFile(streamed);
             report.AddReportMetaDataToBinaryFile(report.Name, streamed, report.UniqueID, report.FieldInfos, report.ParamInfos, 0, 1, 1, true,
                 report.TimeStamp, null, null, default, default, default, 0, 1, 1, report.SaveTimeStamps, default, default, default, null, null);

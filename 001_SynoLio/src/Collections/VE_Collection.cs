@@ -16,8 +16,8 @@ namespace SynoLio.Collections
     public class VE_Collection<T> : VE_EntityType<VE_Collection<T>>, IVE_Collection where T : VE_EntityTypeBase
     {
         /// <summary>
-        /// Kept as a separate counter. Add, Remove and Remove(uint) change it even when the
-        /// dictionary does not change, so it can drift from etbDictU.Count.
+        /// Kept as a separate counter. Add changes it before the dictionary does, so a duplicate
+        /// UID that makes Add throw leaves it one above etbDictU.Count.
         /// </summary>
         public double _MyCount  { get; set; }
 
@@ -53,10 +53,10 @@ namespace SynoLio.Collections
         }
 
         public void UpdateActiveArray() {
-            var currentitems = (int)_MyCount;
+            var currentitems = etbDictU.Count;
             // The array is reallocated only when it must grow, and the larger size is recorded for
             // future collections of this name.
-            if (_MyCount > currentarraysize)
+            if (currentitems > currentarraysize)
             {
                 SafeActiveArray = new T[currentitems];
                 currentarraysize = currentitems;
@@ -67,8 +67,7 @@ namespace SynoLio.Collections
             if (SafeActiveArray == null) { SafeActiveArray = new T[currentarraysize]; }
 
             int ndx = 0;
-            // If the dictionary holds more items than the array, the overflow is swallowed and
-            // SafeSize reflects only what fit.
+            // The array is sized from the dictionary, so every member fits.
             try {
                 foreach (var item in etbDictU.Values)
                 {
@@ -160,19 +159,15 @@ namespace SynoLio.Collections
 
         public virtual void Remove(T item)
         {
-            // The count drops even if the item was absent.
-            _MyCount--;
             ActiveArrayIsCurrent = false;
-            // so removing always works
-            etbDictU.Remove(item.EntityUID);
+            // The count drops only when the item was a member.
+            if (etbDictU.Remove(item.EntityUID)) _MyCount--;
         }
 
         public void Remove(uint entityUID)
         {
-            _MyCount--;
             ActiveArrayIsCurrent = false;
-            // so removing always works
-            etbDictU.Remove(entityUID);
+            if (etbDictU.Remove(entityUID)) _MyCount--;
 
         }
 

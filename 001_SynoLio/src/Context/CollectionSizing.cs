@@ -19,31 +19,30 @@ namespace SynoLio.Context
         public int StartingSize(string name)
         {
             int size;
-            // Names never recorded start at 10.
-            if (!sizeDictionary.TryGetValue(name, out size)) { size = 10; }
+            lock (lockString)
+            {
+                // Names never recorded start at 10.
+                if (!sizeDictionary.TryGetValue(name, out size)) { size = 10; }
+            }
             return size;
         }
 
         public void UpdateSize(string name, int size)
         {
             int currentsize;
-            // The read happens outside the lock, so two first-time callers can both reach Add.
-            // Dictionary.Add throws on a duplicate key.
-            if (sizeDictionary.TryGetValue(name, out currentsize))
+            // Runs share this object, so the lookup and the write happen under one lock.
+            lock (lockString)
             {
-                lock (lockString)
+                if (sizeDictionary.TryGetValue(name, out currentsize))
                 {
                     // Sizes only ever grow; a smaller report is ignored.
                     if (size > currentsize)
                     {
                         sizeDictionary[name] = size;
                     }
+                    return;
                 }
-                return;
-            }
 
-            lock (lockString)
-            {
                 sizeDictionary.Add(name, size);
             }
         }

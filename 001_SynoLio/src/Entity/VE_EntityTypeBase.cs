@@ -115,7 +115,7 @@ namespace SynoLio.Entity
     public int GetDataVariableIndex(string varname)
     {
       int vi = -1;
-      EntityTypeInformation.AllVariableIndexDictionary.TryGetValue(varname, out vi);
+      if (!EntityTypeInformation.AllVariableIndexDictionary.TryGetValue(varname, out vi)) vi = -1;
       return vi;
     }
 
@@ -812,7 +812,7 @@ namespace SynoLio.Entity
         return;
       }
 
-      ValueHistoryType[] htypes = EntityTypeInformation.AllHistoryTypes;
+      ValueHistoryType[] htypes = EntityTypeInformation.SavedDataHistoryTypes;
       if (EntityTypeInformation.NumberConstantVariables + EntityTypeInformation.NumberHistoryRangeVariables < 1)
       {
         return;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SynoLio.Model;
 using SynoLio.Variables;
 
@@ -62,9 +63,9 @@ namespace SynoLio.Entity
 
             
 
-            // Saved history types share the same array as all history types, so
-            // GetValueHistoryType indexes saved variables against that list.
-            SavedDataHistoryTypes = AllHistoryTypes;
+            // One history type per saved variable, in saved order, so GetValueHistoryType can be
+            // indexed by a saved variable index.
+            SavedDataHistoryTypes = SavedVariableNames.Select(name => AllHistoryTypes[AllVariableIndexDictionary[name]]).ToArray();
             int numberconstants = 0;
             int numberranges = 0;
             foreach (ValueHistoryType type in AllHistoryTypes)

@@ -390,10 +390,10 @@ namespace SynoLio.Model
             }
 
             EndOfCycle = false;
-            // Unlike the later slices, slice zero advances only the model's own time stamp here.
-            // VE_PrimitiveBase's stamp was already set to the start time in RunTheModel and is not
-            // advanced.
+            // As after the later slices, both the model's and VE_PrimitiveBase's time stamps
+            // advance.
             RTModel_CurrentTimeStamp += RTModel_RelativeTimeStep;
+            VE_PrimitiveBase.RTModel_CurrentTimeStamp += RTModel_RelativeTimeStep;
             RTModel_CurrentTimeSlice++;
             VE_PrimitiveBase.RTModel_CurrentTimeSlice++;
         }

@@ -129,8 +129,8 @@ namespace SynoLio.ModelInput
             foreach (DataTable table in importDataSet.Tables)
             {
                 // ReadXml creates plain DataTables, so each one is copied through a reader into a
-                // FastInputDataTableBase.
-                FastInputDataTableBase DTBase = new FastInputDataTableBase();
+                // FastInputDataTableBase of the same name.
+                FastInputDataTableBase DTBase = new FastInputDataTableBase(table.TableName);
                 DTBase.Load(table.CreateDataReader());
                 this.Tables.Add(DTBase);
                 // Load does not carry ExtendedProperties, and LookupTableFields is stored there,
@@ -151,7 +151,7 @@ namespace SynoLio.ModelInput
             {
                 // Unlike ReadData, this leaves out ExtendedProperties, so LookupTableFields is
                 // absent on these tables.
-                FastInputDataTableBase DTBase = new FastInputDataTableBase();
+                FastInputDataTableBase DTBase = new FastInputDataTableBase(table.TableName);
                 DTBase.Load(table.CreateDataReader());
                 this.Tables.Add(DTBase);
             }

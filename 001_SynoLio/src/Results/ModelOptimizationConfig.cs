@@ -178,9 +178,8 @@ namespace SynoLio.Results
 
         public override int GetHashCode()
         {
-            // Items.GetHashCode is the list's reference hash, so two equal payoffs can give
-            // different hash codes.
-            return Items != null ? Items.GetHashCode() + Items.Aggregate(0, (sum, item) => unchecked(sum + item.GetHashCode())) : 0;
+            // Only the items are hashed, so two equal payoffs give the same hash code.
+            return Items != null ? Items.Aggregate(0, (sum, item) => unchecked(sum + item.GetHashCode())) : 0;
         }
 
         /// <summary>

@@ -345,6 +345,9 @@ namespace SynoLio.Results
             return true;
         }
 
+        // Equal distributions share a type, so hashing the type alone agrees with Equals.
+        public override int GetHashCode() => Type.GetHashCode();
+
         /// <summary>
         /// A type not listed here gives null, so callers must handle a null distribution.
         /// </summary>
@@ -635,7 +638,7 @@ namespace SynoLio.Results
             for (var i = 0; i < retries; i++)
             {
                 var sample = sensitivityRandomServer.Random_Normal(mean, dev);
-                if (sample >= Min && sample <= Max)
+                if (sample >= min && sample <= max)
                     return sample;
             }
 

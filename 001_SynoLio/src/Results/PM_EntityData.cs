@@ -180,9 +180,9 @@ namespace SynoLio.Results
                                     result[LastSave] = val;
                                     return result;
                                 }
-                                // Every save index from FirstSave to the end is filled, not just
-                                // up to LastSave.
-                                for (int i = FirstSave; i < SaveTimes.Length; i++)
+                                // Only the save indexes from FirstSave to LastSave are filled,
+                                // as for a Range.
+                                for (int i = FirstSave; i <= LastSave; i++)
                                     result[i] = val;
                             }
                             else

@@ -138,7 +138,7 @@ namespace SynoLio.Results
                 var entities = aType.AllEntitiesOfType_EntityTypeBases;
                 // Types with no entities are left out, as are types whose entity array comes back
                 // null.
-                if (entities.Length == 0)
+                if (entities == null || entities.Length == 0)
                     continue;
                 PM_EntityTypeData newETD = new PM_EntityTypeData(aType.MemberTypeName, entities);
                 if (newETD.Entities != null)

@@ -586,9 +586,8 @@ namespace SynoLio.Results
         /// <param name="filePath">The ultimate output file name.</param>
         public void CreateOutputFile(string filePath)
         {
-            // Append keeps any existing content and writes after it; the file is created if it
-            // does not exist.
-            OutputFile = new FileStream(filePath, FileMode.Append);
+            // Create replaces any earlier file at this path, so the file holds this report only.
+            OutputFile = new FileStream(filePath, FileMode.Create);
             if (isGzipEnabled)
             {
                 // The gzip trailer is written only when this stream is closed.

@@ -456,10 +456,11 @@ namespace SynoLio.Results
             {
                 try
                 {
-                    // An unknown key name throws ArgumentException, caught below. The value string
-                    // is then left unread, which misaligns the following reads.
-                    var key = (Params) Enum.Parse(typeof(Params), reader.ReadString());
+                    // Both strings are read before the key is parsed, so an unknown key name, whose
+                    // ArgumentException is caught below, skips only its own entry.
+                    var keyName = reader.ReadString();
                     var value = reader.ReadString();
+                    var key = (Params) Enum.Parse(typeof(Params), keyName);
                     dict.Add(key, value);
                 }
                 catch (ArgumentException)

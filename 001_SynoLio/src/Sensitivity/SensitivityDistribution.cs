@@ -62,6 +62,9 @@ namespace SynoLio.Sensitivity
             return true;
         }
 
+        // Equal distributions share a type, so hashing the type alone agrees with Equals.
+        public override int GetHashCode() => Type.GetHashCode();
+
         public static ISensitivityDistribution GetDistribution(SensitivityDistributionType type)
         {
             switch (type)

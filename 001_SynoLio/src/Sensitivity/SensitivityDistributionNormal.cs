@@ -26,7 +26,7 @@ namespace SynoLio.Sensitivity
             for (var i = 0; i < 2000; i++)
             {
                 var r = sensitivityRandomServer.Random_Normal(mean, sd);
-                if (r < Min || r > Max) continue;
+                if (r < min || r > max) continue;
                 return r;
             }
             //tried enough. Give up and fall back to a uniform value between min and max.
