@@ -400,10 +400,9 @@ namespace SynoLio
                 // With SavePeriod, the last save slot is held back for the save end time, which
                 // the else branch fills.
                 if (savedIndex < NumberOfSaveTimeSlices - needsSaveTimesSavePeriodOffset) { // minus one because savePeriod saves E[0] only in VensimAndCsim
-                    // Relative times are compared with exact double equality after repeated
-                    // additions, so a save point is recorded only when the running sums match
-                    // exactly.
-                    if ((IsRelativeTime && savedRelativeTime == activeRelativeTime) || (!IsRelativeTime && savedCalTime == activeCalTime)) {
+                    // Relative times are running sums of different steps, so they are compared
+                    // within the metronome's tolerance rather than exactly.
+                    if ((IsRelativeTime && savedMetronome.ApproximatelyEqual(savedRelativeTime, activeRelativeTime)) || (!IsRelativeTime && savedCalTime == activeCalTime)) {
                         savedTimeStamps[savedIndex] = savedRelativeTime;
                         savedDates[savedIndex] = savedCalTime;
                         SaveTimes[savedIndex++] = activeIndex;
@@ -413,13 +412,13 @@ namespace SynoLio
                     // The save clock moves forward only once it has caught up with the active
                     // clock, so a save time that falls between two steps is skipped and never
                     // recorded.
-                    if ((IsRelativeTime && savedRelativeTime <= activeRelativeTime) || (!IsRelativeTime && savedCalTime <= activeCalTime)) {
+                    if ((IsRelativeTime && (savedRelativeTime < activeRelativeTime || savedMetronome.ApproximatelyEqual(savedRelativeTime, activeRelativeTime))) || (!IsRelativeTime && savedCalTime <= activeCalTime)) {
                         savedCalTime = savedMetronome.GetTimeOfNextTick(savedCalTime);
                         savedRelativeTime += RelativeSaveTimeStep;
                     }
                 }
                 else if (SavePeriod && savedIndex == NumberOfSaveTimeSlices - needsSaveTimesSavePeriodOffset) {
-                    if ((IsRelativeTime && RelativeSaveEndTime == activeRelativeTime) || (!IsRelativeTime && CalendarSaveEndTime == activeCalTime)) {
+                    if ((IsRelativeTime && savedMetronome.ApproximatelyEqual(RelativeSaveEndTime, activeRelativeTime)) || (!IsRelativeTime && CalendarSaveEndTime == activeCalTime)) {
                         savedTimeStamps[savedIndex] = RelativeSaveEndTime; //makes save happen at same time as final index only for vensimAndCsim
                         savedDates[savedIndex] = CalendarSaveEndTime;
                         SaveTimes[savedIndex++] = activeIndex;
@@ -448,7 +447,7 @@ namespace SynoLio
             // end date is then moved forward one step, so the walk in GenerateSavePeriods covers
             // the last step.
             if (RelativeTimeStep < 0.9999 || RelativeTimeStep > 1.0001) {
-                NumberOfTimeSlices = TickCounter(CalendarStartTime, CalendarEndTime, CalendarTimeStep);
+                NumberOfTimeSlices = TickCounter(CalendarStartTime, CalendarEndTime, CalendarTimeStep, RelativeTimeStep);
                 _calendarEndTime = _calendarEndTime.AddTicks(CalendarTimeStep.Ticks);
             }
             else {
@@ -498,8 +497,8 @@ namespace SynoLio
                 NumberOfSaveTimeSlices = (int)NumberOfRelativeSaveTimeSlices ;
                 return;
             }
-            if (RelativeTimeStep < 0.9999 || RelativeTimeStep > 1.0001) {
-                NumberOfSaveTimeSlices = TickCounter(CalendarSaveStartTime, CalendarSaveEndTime, CalendarSaveTimeStep);
+            if (RelativeSaveTimeStep < 0.9999 || RelativeSaveTimeStep > 1.0001) {
+                NumberOfSaveTimeSlices = TickCounter(CalendarSaveStartTime, CalendarSaveEndTime, CalendarSaveTimeStep, RelativeSaveTimeStep);
             }
             else {
                 switch (CustomPeriod) {
@@ -611,14 +610,14 @@ namespace SynoLio
         /// <summary>
         /// Counts the steps from the start date to the end date, with both ends included. When a
         /// month or year unit is used, the day of the month is pulled back to the start day after
-        /// each block of 1/RelativeTimeStep steps, so the fixed 31-day or 366-day step does not
-        /// drift.
+        /// each block of 1/relativeTimeStep steps, so the fixed 31-day or 366-day step does not
+        /// drift. relativeTimeStep is the step that interval was made from.
         /// </summary>
-        public int TickCounter(DateTime stDateTime, DateTime enDateTime, TimeSpan interval)
+        public int TickCounter(DateTime stDateTime, DateTime enDateTime, TimeSpan interval, double relativeTimeStep)
         {
             // The cast cuts toward zero, so a step of 0.3 gives 3. A step above 1 gives 0, and the
             // step counter then never equals it, so the day is never reset.
-            int StepsInDuration = (int)(1 / RelativeTimeStep);
+            int StepsInDuration = (int)(1 / relativeTimeStep);
             int step = 0;
             int tickCounter = 0;
             var dateInLoop = stDateTime;
@@ -632,9 +631,9 @@ namespace SynoLio
                     step = 0;
                     if (CustomPeriod != CustomPeriod.None)
                     {
-                        // This can throw when the start day is past the end of the target month,
-                        // for example a start on the 31st landing in a 30-day month.
-                        dateInLoop = new DateTime(dateInLoop.Year, dateInLoop.Month, stDateTime.Day);
+                        // The start day is capped at the month's length, as in VMetronomeFast, so a
+                        // start on the 31st lands on the 30th of a 30-day month.
+                        dateInLoop = new DateTime(dateInLoop.Year, dateInLoop.Month, Math.Min(stDateTime.Day, DateTime.DaysInMonth(dateInLoop.Year, dateInLoop.Month)));
                     }
                 }
             }

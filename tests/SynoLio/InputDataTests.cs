@@ -38,14 +38,7 @@ namespace VentityTests.SynoLio
             table.Rows.Add("T1", "not a number");
             session.AddInputData(table);
 
-            var run = session.RunScenario(1);
-            var status = session.ModelRunStatusDictionary[run];
-            for (var i = 0; i < 500 && status.CurrentStatus != global::SynoLio.ModelRunStatusCodes.Error; i++)
-            {
-                System.Threading.Thread.Sleep(20);
-            }
-            Assert.Equal(global::SynoLio.ModelRunStatusCodes.Error, status.CurrentStatus);
-            Assert.False(session.ModelExecutionIsComplete(run));
+            TankSession.AssertRunFails(session);
         }
 
         [Fact]

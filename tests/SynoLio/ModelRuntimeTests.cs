@@ -46,5 +46,35 @@ namespace VentityTests.SynoLio
             info.InitializeTypeInformation();
             Assert.Equal(ValueHistoryType.Range, info.GetValueHistoryType(info.GetSavedVariableIndex("Flow")));
         }
+
+        [Fact]
+        public void LookupTablesInvertFallingTablesAndLimitToTheirRange()
+        {
+            var table = new ProcessedLookupTable(new[] { 0.0, 1, 2 }, new[] { 10.0, 6, 0 });
+            var index = 1;
+            Assert.Equal(0.25, table.GetInvertedLookup(9, ref index), 10);
+            Assert.Equal(3, table.GetYValueLimitCheck(1.5, ref index), 10);
+            Assert.Equal(0, table.GetYValueLimitCheck(2, ref index));
+            Assert.True(double.IsNaN(table.GetYValueLimitCheck(5, ref index)));
+        }
+
+        [Fact]
+        public void StraightLinesRunBetweenTheEarliestAndLatestPoints()
+        {
+            var raw = new RawData(null, new[] { 3.0, 1 }, new[] { 6.0, 2 });
+            raw.AlignRawDataToModelTime(new global::SynoLio.TimeControl("Day", 0, 4, 1));
+            Assert.Equal(new[] { 2.0, 2, 4, 6, 6 }, raw.InterpolatedStraightLine().Take(5));
+        }
+
+        [Fact]
+        public void CategoriesAreFoundByTheirLowerBounds()
+        {
+            var model = RunTwoTanks();
+            var categories = new VE_CategoryLookupTable(model);
+            categories.AddEntry(0, "low");
+            categories.AddEntry(10, "high");
+            categories.EndInit();
+            Assert.Equal(new[] { "low", "low", "high", "high" }, new[] { -5.0, 5, 10, 20 }.Select(v => model.MyStringManager.UserVisibleText[categories.CategoryIndexValue(v)]));
+        }
     }
 }

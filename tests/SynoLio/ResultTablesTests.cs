@@ -33,6 +33,17 @@ namespace VentityTests.SynoLio
         }
 
         [Fact]
+        public void DiffTablesGiveEachCallerItsOwnColumnsOrEntity()
+        {
+            var report = TwoTanks().DataReport;
+            var level = report.GetScenarioDiffDataTable("Tank", "Level", null, null, "s").Result;
+            Assert.Equal(new[] { "DateTime", "Run", "EntityName", "Level" }, level.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+            var t2 = report.GetScenarioDiffDataTable("Tank", null, null, "T2", "s").Result;
+            Assert.Equal(new[] { "T2" }, t2.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["EntityName"]).Distinct());
+            Assert.Null(report.GetScenarioDiffDataTable("Pump", null, null, null, "s").Result);
+        }
+
+        [Fact]
         public void ThePivotTableHoldsARowPerFieldAndSlice()
         {
             var result = TwoTanks();

@@ -34,6 +34,12 @@ namespace VentityTests.SynoLio
         }
 
         [Fact]
+        public void ARunWithoutATimeControlFails()
+        {
+            TankSession.AssertRunFails(new global::SynoLio.Sessions.VentitySession(new GeneratedCode.TankModel.TankModelGlobals()));
+        }
+
+        [Fact]
         public void SetVariableValueChangesTheResultAndResetParametersUndoesIt()
         {
             var session = TankSession.NewRelative();

@@ -33,6 +33,18 @@ namespace VentityTests.SynoLio
             return session.GetScenarioResult(run);
         }
 
+        public static void AssertRunFails(VentitySession session)
+        {
+            var run = session.RunScenario(1);
+            var status = session.ModelRunStatusDictionary[run];
+            for (var i = 0; i < 500 && status.CurrentStatus != global::SynoLio.ModelRunStatusCodes.Error; i++)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.Equal(global::SynoLio.ModelRunStatusCodes.Error, status.CurrentStatus);
+            Assert.False(session.ModelExecutionIsComplete(run));
+        }
+
         /// <summary>An input table of tanks: name, region, starting level.</summary>
         public static DataTable Tanks(params object[] nameRegionLevel)
         {

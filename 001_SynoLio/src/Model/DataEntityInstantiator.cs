@@ -276,9 +276,12 @@ namespace SynoLio.Model
             // Ensure that an entity attribute exists for each time slice
             for (var minTime = startTime; minTime <= endTime + timeStep; minTime += timeStep)
             {
-                if (sortedTimes.Contains(minTime))
+                // minTime is a running sum of the step, so a data time on the slice is matched
+                // within a millionth of a step rather than exactly.
+                var dataPosition = Array.FindIndex(sortedTimes, time => Math.Abs(time - minTime) <= timeStep * 0.000001);
+                if (dataPosition >= 0)
                 {
-                    var dataIndex = sortedValues[Array.IndexOf(sortedTimes, minTime)];
+                    var dataIndex = sortedValues[dataPosition];
                     this.AddObjectRelativeTime(entity, attributeIndex, minTime, dataIndex);
                 }
                 else

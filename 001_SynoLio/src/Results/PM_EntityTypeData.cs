@@ -269,6 +269,11 @@ namespace SynoLio.Results
 
         private void SetAllEntityFlags(bool flag)
         {
+            // Entities stays null when the constructor stopped early, as in MarkSelectedEntities.
+            if (Entities == null)
+            {
+                return;
+            }
             foreach (PM_EntityData entity in Entities)
             {
                 entity.IsSelected = flag;

@@ -57,11 +57,12 @@ namespace SynoLio.Results {
 
       if (!DataLoadingTasks.ContainsKey(taskId)) {
         // The task is created cold and started only after it is registered, so the dictionary
-        // never holds a task that could finish before anyone can find it. A task that fails stays
-        // registered, and later awaits on the same key rethrow its exception.
+        // never holds a task that could finish before anyone can find it. Only the caller whose
+        // task is registered starts it. A task that fails stays registered, and later awaits on
+        // the same key rethrow its exception.
         task = new Task<DataTable>(() => GetNewDataTable(entityTypeName, isSelection, tableName));
-        DataLoadingTasks.TryAdd(taskId, task);
-        task.Start();
+        if (DataLoadingTasks.TryAdd(taskId, task)) task.Start();
+        else task = DataLoadingTasks[taskId];
       }
       else
         task = DataLoadingTasks[taskId];
@@ -84,8 +85,10 @@ namespace SynoLio.Results {
 
       if (!DataLoadingTasks.ContainsKey(taskId)) {
         task = new Task<DataTable>(() => GetNewDataTable(entityTypeName, isSelection, tableName));
-        DataLoadingTasks.TryAdd(taskId, task);
-        task.Start();
+        // Only the caller whose task is registered starts it; another caller that got there
+        // first has its task awaited instead.
+        if (DataLoadingTasks.TryAdd(taskId, task)) task.Start();
+        else task = DataLoadingTasks[taskId];
       }
       else
         task = DataLoadingTasks[taskId];
@@ -108,8 +111,10 @@ namespace SynoLio.Results {
 
       if (!DataLoadingTasks.ContainsKey(taskId)) {
         task = new Task<DataTable>(() => GetNewDataTable(entityTypeName, isSelection, tableName));
-        DataLoadingTasks.TryAdd(taskId, task);
-        task.Start();
+        // Only the caller whose task is registered starts it; another caller that got there
+        // first has its task awaited instead.
+        if (DataLoadingTasks.TryAdd(taskId, task)) task.Start();
+        else task = DataLoadingTasks[taskId];
       }
       else
         task = DataLoadingTasks[taskId];
@@ -165,29 +170,29 @@ namespace SynoLio.Results {
         return dataTable;
       }
 
-      if (!DataLoadingTasks.ContainsKey(tableName))
-        DataLoadingTasks.TryAdd(tableName, task = _factory.StartNew(() => {
-          string collectionType = componentName.Contains("[") ? NamingService.GetCollectionTypeNameFromRuntimeTypeName(componentName, true) : VarNameNormalizer.FromUserInputForm(componentName, false);
-          DataTable collectionTable = CreateNewTable(collectionType);
-          // The table is stored under the scenario-prefixed key rather than the entity type name,
-          // so the next call finds it through the Tables check above.
-          collectionTable.TableName = tableName;
-          Tables.Add(collectionTable);
+      // Checking and registering under one lock keeps two callers from starting two loads.
+      lock (DataLoadingTasks) {
+        if (!DataLoadingTasks.ContainsKey(tableName))
+          DataLoadingTasks.TryAdd(tableName, task = _factory.StartNew(() => {
+            string collectionType = componentName.Contains("[") ? NamingService.GetCollectionTypeNameFromRuntimeTypeName(componentName, true) : VarNameNormalizer.FromUserInputForm(componentName, false);
+            DataTable collectionTable = CreateNewTable(collectionType);
+            // An unknown entity type, or one with no entity list, gives no table.
+            if (collectionTable == null) return null;
+            // The table is stored under the scenario-prefixed key rather than the entity type
+            // name, so the next call finds it through the Tables check above.
+            collectionTable.TableName = tableName;
+            lock (Tables) Tables.Add(collectionTable);
+            return collectionTable;
+          }));
+        else
+          task = DataLoadingTasks[tableName];
+      }
 
-          // Callers receive a copy, and any entity filter is applied to that copy only. The stored
-          // table always keeps every entity.
-          DataTable dataTable = collectionTable.Copy();
-          if (!string.IsNullOrEmpty(entityId)) {
-            dataTable.DefaultView.RowFilter = "EntityName = '" + entityId.Replace("'", "''") + "'";
-            dataTable = dataTable.DefaultView.ToTable();
-          }
-
-          return dataTable;
-        }));
-      else
-        task = DataLoadingTasks[tableName];
-
-      return await task;
+      // Every caller, whether or not it started the load, receives a copy of the stored table
+      // with its own entity filter or column projection, through the Tables check above. The
+      // stored table always keeps every entity.
+      if (await task == null) return null;
+      return await GetScenarioDiffDataTable(componentName, elementName, elementType, entityId, scenarioName);
     }
 
     public async Task<VE_PivotDataTable> GetPivotTable() {
@@ -198,14 +203,16 @@ namespace SynoLio.Results {
 
       Task<DataTable> task;
 
-      if (!DataLoadingTasks.ContainsKey(tableName))
-        DataLoadingTasks.TryAdd(tableName, task = _factory.StartNew<DataTable>(() => {
-          VE_PivotDataTable pivotDataTable = CreateNewPivotTable();
-          Tables.Add(pivotDataTable);
-          return pivotDataTable;
-        }));
-      else
-        task = DataLoadingTasks[tableName];
+      lock (DataLoadingTasks) {
+        if (!DataLoadingTasks.ContainsKey(tableName))
+          DataLoadingTasks.TryAdd(tableName, task = _factory.StartNew<DataTable>(() => {
+            VE_PivotDataTable pivotDataTable = CreateNewPivotTable();
+            lock (Tables) Tables.Add(pivotDataTable);
+            return pivotDataTable;
+          }));
+        else
+          task = DataLoadingTasks[tableName];
+      }
 
       // The task holds the VE_PivotDataTable created below, so this cast yields the pivot table
       // rather than null.
@@ -306,8 +313,12 @@ namespace SynoLio.Results {
               dataRow.SetField(entityTypeColumn, denormalizedTypeName);
               dataRow.SetField(fieldNameColumn, varName);
               dataRow.SetField(fieldTypeColumn, "Variable");
-              // VariableNames and VarValues are paired by position, so their orders must match.
-              dataRow.SetField(fieldValueColumn, varValues[variableIndex++][scenarioTimeSlice]);
+              // VariableNames and VarValues are paired by position, so their orders must match. A
+              // variable with no array, or one too short for this slice, leaves the value empty, as
+              // in the per-type tables.
+              double[] values = varValues[variableIndex++];
+              if (values != null && values.Length > scenarioTimeSlice)
+                dataRow.SetField(fieldValueColumn, values[scenarioTimeSlice]);
               dataRow.SetField(runColumn, Result.ScenarioName);
               pivotTable.Rows.Add(dataRow);
             }
@@ -513,8 +524,9 @@ namespace SynoLio.Results {
 
       // This check prevents a duplicate-name exception if the table was added between the caller's
       // cache check and this point.
-      if (!isSelection && !Tables.Contains(tableName))
-        Tables.Add(standardTable);
+      lock (Tables)
+        if (!isSelection && !Tables.Contains(tableName))
+          Tables.Add(standardTable);
 
       return standardTable;
     }

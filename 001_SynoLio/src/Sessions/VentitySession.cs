@@ -153,8 +153,8 @@ namespace SynoLio.Sessions
         private async Task<ModelTimeSeriesData> LoadTimeSeriesDataAsync(DataSet timeSeriesDataSet)
         {
             var modelTimeSeriesData = new ModelTimeSeriesData(myRuntimeContext, MyRunConfig);
-            // Any load error is swallowed and a partly filled object is returned, so this task
-            // never faults and the run's fault check never sees it.
+            // A load error is thrown on, so this task faults and the run's fault check marks the
+            // run as an error.
             try
             {
                 modelTimeSeriesData.LoadTimeSeriesDataSet(timeSeriesDataSet);
@@ -165,7 +165,7 @@ namespace SynoLio.Sessions
             }
             catch (Exception)
             {
-
+                throw;
             }
             return modelTimeSeriesData;
         }
@@ -180,9 +180,10 @@ namespace SynoLio.Sessions
         }
         public void ClearTimeSeriesData()
         {
-            // Only the kept DataSets are cleared; ModelTimeSeriesDataTasks still holds every
-            // loaded series and later runs still use them.
+            // Both lists are replaced, so later runs no longer use the cleared series while runs
+            // already started keep the list they captured.
             ModelTimeSeriesDataSets = new List<DataSet>();
+            ModelTimeSeriesDataTasks = new List<Task<ModelTimeSeriesData>>();
         }
 
         public IVentityRuntimeGlobals MyVentityRuntimeGlobals { get; }
@@ -223,9 +224,9 @@ namespace SynoLio.Sessions
             var modelRunStatus = new ModelRunStatus(runNumber, ModelInputDataTasks, ModelTimeSeriesDataTasks, myParameterSet);
             ModelRunStatusDictionary.Add(runNumber, modelRunStatus);
 
-            // Fire and forget: exceptions thrown inside the run are not observed and leave the
-            // status at its last value.
-            Task.Run(() => RunScenarioTask(runNumber, randomSeed, modelRunStatus));
+            // Fire and forget: an exception thrown inside the run marks the run as an error.
+            Task.Run(() => RunScenarioTask(runNumber, randomSeed, modelRunStatus))
+                .ContinueWith(run => modelRunStatus.CurrentStatus = ModelRunStatusCodes.Error, TaskContinuationOptions.OnlyOnFaulted);
 
             return runNumber;
         }
@@ -293,8 +294,8 @@ namespace SynoLio.Sessions
 
             runtimeModel.FindDataTimeSlices();
 
-            // Status moves Initializing, Running, Saving, Complete; Error is only set when an
-            // input task faulted.
+            // Status moves Initializing, Running, Saving, Complete; Error is set when an input task
+            // faulted or the run throws.
             modelRunStatus.CurrentStatus = ModelRunStatusCodes.Running;
             DateTime startOfExecution = DateTime.Now;
             runtimeModel.RunTheModel();

@@ -227,7 +227,8 @@ namespace SynoLio.Variables
                 index++;
             }
 
-            if (index == 0 || index == Tablesize - 1)
+            // Past the last real x the search stops on the last real row, so x itself is checked.
+            if (index == 0 || index == Tablesize - 1 || x > HighestX)
             {
                 return Double.NaN;
             }
@@ -332,7 +333,7 @@ namespace SynoLio.Variables
                         if (YValues[i] < y + Delta)
                         {
                             double xAxisDifference = XValues[i] - XValues[i - 1];
-                            double yAxisRatio = (y - YValues[i]) / (YValues[i - 1] - YValues[i]);
+                            double yAxisRatio = (YValues[i - 1] - y) / (YValues[i - 1] - YValues[i]);
                             return (XValues[i - 1] + yAxisRatio * xAxisDifference);
                         }
                     }

@@ -126,21 +126,26 @@ namespace SynoLio.Variables
 
             //  we cannot have spline interpolation only on the data! so we MUST segment the data
             // into segments which have full good data
+            // The raw points need not be in time order, so the first and last valid points are the
+            // earliest and the latest by time.
             for (int i = 0; i < RawValues.Length; i++)
             {
                 if (!Double.IsNaN(RawValues[i]))
                 {
-                    if (!validData)
+                    if (!validData || _rawTimeArray[i] < _rawTimeArray[firstIndex])
                     {
-                        validData = true;
                         firstValidValue = RawValues[i];
                         firstIndex = i;
                     }
 
                     nonNaNYValues.Add(RawValues[i]);
                     nonNaNXValues.Add(_rawTimeArray[i]);
-                    lastValidValue = RawValues[i];
-                    lastIndex = i;
+                    if (!validData || _rawTimeArray[i] >= _rawTimeArray[lastIndex])
+                    {
+                        lastValidValue = RawValues[i];
+                        lastIndex = i;
+                    }
+                    validData = true;
                 }
             }
 
@@ -289,7 +294,9 @@ namespace SynoLio.Variables
                 double timeStampCandidate = startTime;
                 for(int i=0;i <= arrayLength; i++)
                 {
-                    if (rtTimeArray[rawRelativeTimeArrayIndex] <= timeStampCandidate)
+                    // The candidate is a running sum of the step, which can fall just below a raw
+                    // time that lies on the slice, so a millionth of a step is allowed for.
+                    if (rtTimeArray[rawRelativeTimeArrayIndex] <= timeStampCandidate + timestepsize * 0.000001)
                     {
                         // Only one raw value is taken per slice. If several raw values fall in one
                         // step, later ones spill into following slices.

@@ -63,9 +63,15 @@ namespace SynoLio.Variables
                 index++;
             }
 
-            // Stops at the first lower bound at or above the value, then steps back one. An exact
-            // match therefore picks the category below it; e.g. bounds {0, 10} with value 10 give
-            // category 0.
+            // A value below every lower bound gets the first category.
+            if (index >= length)
+            {
+                index = 0;
+            }
+
+            // Stops at the first lower bound above the value, then steps back one to the range that
+            // holds it. An exact match picks the range keyed by that bound; e.g. bounds {0, 10}
+            // with value 10 give the category of bound 10.
             while (true)
             {
                 if (index >= length)
@@ -73,7 +79,7 @@ namespace SynoLio.Variables
                     break;
                 }
 
-                if (CategoryLookupArray[index].LowerValue >= value)
+                if (CategoryLookupArray[index].LowerValue > value)
                 {
                     break;
                 }

@@ -123,32 +123,34 @@ namespace SynoLio.Variables
 
                         if (dataEntityTypeData.DataEntities.ContainsKey(entityKey))
                         {
-                            dataEntity = dataEntityTypeData.DataEntities[entityKey];
+                            // Only an entity that holds the variable is kept, so a later set
+                            // without it leaves the earlier match in place.
+                            var foundEntity = dataEntityTypeData.DataEntities[entityKey];
 
-                            if (dataEntity.VariableInterpolatedValues.ContainsKey(variableIndex))
+                            if (foundEntity.VariableInterpolatedValues.ContainsKey(variableIndex))
                             {
+                                dataEntity = foundEntity;
                                 InterpolatedValues = dataEntity.VariableInterpolatedValues[variableIndex][interpolationType];
                             }
                         }
                     }
                 }
-
-                // Values were found, so the raw data is rebuilt from the same entity. The owner's
-                // RawDataValues slot is not written on this path.
-                if (InterpolatedValues != null)
-                {
-                    RawDataValues = CreateRawData(variableIndex, dataEntity, datavariableOwner);
-
-                    return;
-                }
-                // Nothing matched, so the variable falls back to NaN data sized to the time
-                // slices. A null timeSeriesData skips this whole block and leaves
-                // InterpolatedValues unset.
-                RawDataValues = GetNanRawData(datavariableOwner.MyRuntimeModel, interpolationType);
-
-                InterpolatedValues = RawDataValues.AlignedValues;
-                datavariableOwner.RawDataValues[variableIndex] = RawDataValues;
             }
+
+            // Values were found, so the raw data is rebuilt from the same entity. The owner's
+            // RawDataValues slot is not written on this path.
+            if (InterpolatedValues != null)
+            {
+                RawDataValues = CreateRawData(variableIndex, dataEntity, datavariableOwner);
+
+                return;
+            }
+            // Nothing matched, or there is no time series data, so the variable falls back to NaN
+            // data sized to the time slices.
+            RawDataValues = GetNanRawData(datavariableOwner.MyRuntimeModel, interpolationType);
+
+            InterpolatedValues = RawDataValues.AlignedValues;
+            datavariableOwner.RawDataValues[variableIndex] = RawDataValues;
         }
         
         /// <summary>
