@@ -61,13 +61,14 @@ namespace JalsaRio {
                 return false;
             }
 
-            //If a device path, remove its prefix. Otherwise remove a leading drive letter.
+            //If a device path, remove its prefix. Then remove a leading drive letter.
             //No change otherwise.
             if (fullPath.StartsWith(@"\\.\") || fullPath.StartsWith(@"\\?\")) {
                 // The prefix and the drive colon are removed first because ':' is in
                 // GetInvalidFileNameChars and would otherwise fail every rooted path.
                 fullPath = fullPath.Substring(4);
-            } else if (Regex.IsMatch(fullPath, @"\A[a-zA-Z]:")) {
+            }
+            if (Regex.IsMatch(fullPath, @"\A[a-zA-Z]:")) {
                 fullPath = fullPath.Substring(2);
             }
 

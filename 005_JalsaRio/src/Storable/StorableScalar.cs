@@ -1,7 +1,10 @@
+using System;
+using System.Globalization;
+
 namespace JalsaRio.Storable
 {
 	/// <summary>
-	/// Holds one value that is fixed at construction; encoding writes it with ToString.
+	/// Holds one value that is fixed at construction; encoding writes it as invariant-culture text.
 	/// </summary>
 	internal abstract class StorableScalar<T> : StorableItem
 	{
@@ -16,9 +19,9 @@ namespace JalsaRio.Storable
 
 		internal override object XmlEncode()
 		{
-			// ToString uses the current culture, and so does double.Parse on the way back; a file
-			// written under one culture may fail to parse under another, e.g. 1,5 against 1.5.
-			return Value.ToString();
+			// Written with the invariant culture, as double values are parsed back, so a file
+			// reads the same under every culture; a null string is written as empty.
+			return Convert.ToString(Value, CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -38,7 +41,7 @@ namespace JalsaRio.Storable
 	{
 		public static StorableDouble XmlDecode(string value)
 		{
-			return new StorableDouble(double.Parse(value));
+			return new StorableDouble(double.Parse(value, CultureInfo.InvariantCulture));
 		}
 
 		public StorableDouble(double value) : base(value) { }
