@@ -355,6 +355,9 @@ namespace SynoLio
             RelativeStartTime = 0;
             RelativeEndTime = 120;
             RelativeTimeStep = timestep;
+            // Saves use the run's step, as in the relative form; the save metronome and the save
+            // slice count read it.
+            RelativeSaveTimeStep = timestep;
             GetCalendarAndIntrinsicTimeStep(UnitOfTime, timestep, out _calendarTimeStep, out _intrinsicDeltaT);
             GetCalendarAndIntrinsicTimeStep(UnitOfTime, timestep, out _calendarSaveTimeStep, out _saveIntrinsicDeltaT);
             PrepareNumberOfTimeSlices();
@@ -631,9 +634,10 @@ namespace SynoLio
                     step = 0;
                     if (CustomPeriod != CustomPeriod.None)
                     {
-                        // The start day is capped at the month's length, as in VMetronomeFast, so a
-                        // start on the 31st lands on the 30th of a 30-day month.
-                        dateInLoop = new DateTime(dateInLoop.Year, dateInLoop.Month, Math.Min(stDateTime.Day, DateTime.DaysInMonth(dateInLoop.Year, dateInLoop.Month)));
+                        // Pulled back as in VMetronomeFast, so the count follows the dates it
+                        // walks: the start day is capped at the month's length, and a start on
+                        // the 31st is not carried into the next month.
+                        dateInLoop = VMetronomeFast.NearestDayOfMonth(dateInLoop, stDateTime.Day);
                     }
                 }
             }

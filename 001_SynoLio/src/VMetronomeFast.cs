@@ -90,14 +90,28 @@ namespace SynoLio
 				{
 					// Snapping to StartingDay is capped at the month's length, so a start day of
 					// 31 becomes 28 or 29 in February.
-					next = new DateTime(next.Year, next.Month, Math.Min(this.StartingDay, DateTime.DaysInMonth(next.Year, next.Month)));
+					next = NearestDayOfMonth(next, this.StartingDay);
 				}
 				else
 				{
-					next = new DateTime(next.Year, next.Month, Math.Min(this.StartingDay, DateTime.DaysInMonth(next.Year, next.Month)));
+					next = NearestDayOfMonth(next, this.StartingDay);
 				}
 			}
 			return next;
+		}
+
+		/// <summary>
+		/// The date on the given day of the month, capped at the month's length, nearest to date
+		/// in date's month or the month before. A cycle of fixed 31-day or 366-day steps ends at
+		/// most a few days past that day, so a start on the 31st comes back to the 31st, or to the
+		/// last day of a shorter month, and never a month later.
+		/// </summary>
+		public static DateTime NearestDayOfMonth(DateTime date, int day)
+		{
+			var inMonth = new DateTime(date.Year, date.Month, Math.Min(day, DateTime.DaysInMonth(date.Year, date.Month)));
+			var monthBefore = new DateTime(date.Year, date.Month, 1).AddMonths(-1);
+			var inMonthBefore = new DateTime(monthBefore.Year, monthBefore.Month, Math.Min(day, DateTime.DaysInMonth(monthBefore.Year, monthBefore.Month)));
+			return date - inMonthBefore < (inMonth - date).Duration() ? inMonthBefore : inMonth;
 		}
 
 		public bool ApproximatelyEqual(double a, double b)

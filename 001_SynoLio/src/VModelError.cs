@@ -57,6 +57,7 @@ namespace SynoLio
 		{
 			_errorDescription = errorMessage;
 			SourceObject = sourceObj;
+			_sourceDescription = (sourceObj as Entity.VE_EntityTypeBase)?.FullyQualifiedName;
 		}
 
 		public VModelRuntimeError(VErrorStatus severity, string errorMessage, string fullName) : base(severity)
@@ -76,8 +77,8 @@ namespace SynoLio
 		{
 			get
 			{
-				// With the object constructor no description is stored, so this returns "Runtime "
-				// followed by nothing.
+				// With the object constructor this is the entity's full name, and nothing for any
+				// other object.
 				return "Runtime " + _sourceDescription;
 			}
 		}

@@ -67,6 +67,16 @@ namespace VentityTests.SynoLio
         }
 
         [Fact]
+        public void AnAttributeLogListsEveryRunAfterAnAbandonedEnumeration()
+        {
+            var log = new global::SynoLio.Attributes.ValueLog { Slots = 4 };
+            log.RLLValues.Add(new global::SynoLio.Attributes.ValueLog.RLLValue { attributeValue = "A", startingTimeSlice = 1 });
+            Assert.Equal("", log.Values.First());
+            log.RLLValues.Add(new global::SynoLio.Attributes.ValueLog.RLLValue { attributeValue = "B", startingTimeSlice = 3 });
+            Assert.Equal(new[] { "", "A", "A", "B" }, log.Values);
+        }
+
+        [Fact]
         public void CategoriesAreFoundByTheirLowerBounds()
         {
             var model = RunTwoTanks();

@@ -34,6 +34,23 @@ namespace VentityTests.SynoLio
         }
 
         [Fact]
+        public void CalendarRunsByMonthsAndYearsSaveOnTheirDates()
+        {
+            var months = new global::SynoLio.Sessions.VentitySession(new GeneratedCode.TankModel.TankModelGlobals());
+            months.SetModelTimeControlCalendar(new DateTime(2019, 1, 1), new DateTime(2019, 3, 1), 1, "Month");
+            months.SetVariableValue("Tank", "T1", "Level", 1);
+            Assert.Equal(new[] { new DateTime(2019, 1, 1), new DateTime(2019, 2, 1), new DateTime(2019, 3, 1) },
+                TankSession.Run(months).GetDatesForEntity("Tank", "T1"));
+
+            // Half years from the last day of January come back to it.
+            var years = new global::SynoLio.Sessions.VentitySession(new GeneratedCode.TankModel.TankModelGlobals());
+            years.SetModelTimeControlCalendar(new DateTime(2019, 1, 31), new DateTime(2021, 1, 31), 0.5, "Year");
+            years.SetVariableValue("Tank", "T1", "Level", 1);
+            var dates = TankSession.Run(years).GetDatesForEntity("Tank", "T1");
+            Assert.Equal(new[] { new DateTime(2020, 1, 31), new DateTime(2021, 1, 31) }, new[] { dates[2], dates[4] });
+        }
+
+        [Fact]
         public void ARunWithoutATimeControlFails()
         {
             TankSession.AssertRunFails(new global::SynoLio.Sessions.VentitySession(new GeneratedCode.TankModel.TankModelGlobals()));

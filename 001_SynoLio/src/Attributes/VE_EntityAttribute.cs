@@ -142,8 +142,8 @@ namespace SynoLio.Attributes
                             {
                                 try
                                 {
-                                    // Exceptions from the initializer are swallowed here, unlike
-                                    // in InitializeCurrentValue, which flags the owner.
+                                    // An exception from the initializer flags the owner, as in
+                                    // InitializeCurrentValue.
                                     var value = InitialValue.Invoke();
 
                                     if (!string.IsNullOrEmpty(value))
@@ -153,7 +153,7 @@ namespace SynoLio.Attributes
                                 }
                                 catch (Exception ex)
                                 {
-
+                                    this.Owner.AttributeInitializationException = true;
                                 }
                             }
                         

@@ -63,21 +63,27 @@ namespace SynoLio.Attributes
             {
                 int ndx = 0;
 
-                // Adds a temporary sentinel at m_slots to bound the last run and removes it after
-                // enumeration. Abandoning enumeration early leaves the sentinel in the list.
+                // Adds a temporary sentinel at m_slots to bound the last run. It is removed when
+                // enumeration ends, also when it is abandoned early.
                 m_values.Add(new RLLValue() { attributeValue = string.Empty, startingTimeSlice = m_slots });
                 RLLValue next;
-                do
+                try
                 {
-                    RLLValue cursor = m_values[ndx++];
-                    next = m_values[ndx];
-
-                    for (int i = cursor.startingTimeSlice; i < next.startingTimeSlice; ++i)
+                    do
                     {
-                        yield return cursor.attributeValue;
-                    }
-                } while (next.startingTimeSlice < m_slots);
-                m_values.RemoveAt(ndx);
+                        RLLValue cursor = m_values[ndx++];
+                        next = m_values[ndx];
+
+                        for (int i = cursor.startingTimeSlice; i < next.startingTimeSlice; ++i)
+                        {
+                            yield return cursor.attributeValue;
+                        }
+                    } while (next.startingTimeSlice < m_slots);
+                }
+                finally
+                {
+                    m_values.RemoveAt(m_values.Count - 1);
+                }
             }
         }
 

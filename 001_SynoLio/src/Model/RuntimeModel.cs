@@ -681,6 +681,12 @@ namespace SynoLio.Model
                         if (giveUpCount++ > 10)
                             break;
                     }
+                    else
+                    {
+                        // A failure in the quiet pass is retried in the pass that gives warnings.
+                        AddToReInitializeReferences(_mInitializeReferencesList[i]);
+                        retryRequired = true;
+                    }
                 }
             }
 
@@ -1102,6 +1108,8 @@ namespace SynoLio.Model
             string key = errortype + entitytypename + variablename;
             if (!errorcountDictionary.TryGetValue(key, out bucket))
             {
+                // TryGetValue set bucket to 0, so the first occurrence is counted here.
+                bucket = 1;
                 errorcountDictionary.Add(key, bucket);
             }
             else

@@ -200,7 +200,7 @@ namespace SynoLio.Results
         }
 
         /// <summary>
-        /// Unlike IgnoreAttributeValue, this leaves matching values in the select table and passes
+        /// Like IgnoreAttributeValue, this removes the values from the select table, but it passes
         /// true as the event flag. The values are enumerated more than once, including by event
         /// handlers, so pass a materialized collection.
         /// </summary>
@@ -219,6 +219,9 @@ namespace SynoLio.Results
             {
                 _ignoreDict[EntityTypeName][AttributeName].UnionWith(NotAcceptedValues);
             }
+
+            if (_selectDict.ContainsKey(EntityTypeName) && _selectDict[EntityTypeName].ContainsKey(AttributeName))
+                _selectDict[EntityTypeName][AttributeName].ExceptWith(NotAcceptedValues);
 
             OnCriteriaChanged(new Attribute_VisibilityCriteriaChangedEventArgs(EntityTypeName, AttributeName, NotAcceptedValues, true));
         }

@@ -159,15 +159,14 @@ namespace SynoLio.Results
         }
 
         /// <summary>
-        /// The hash comes from UniqueID alone, to match Equals. A null UniqueID throws here even
-        /// though Equals accepts it.
+        /// The hash comes from UniqueID alone, to match Equals. A null UniqueID hashes as 0.
         /// </summary>
         public override int GetHashCode()
         {
             unchecked
             {
                 var hashCode = 31;
-                hashCode = (hashCode * 1) + UniqueID.GetHashCode();
+                hashCode = (hashCode * 1) + (UniqueID?.GetHashCode() ?? 0);
                 return hashCode;
             }
         }
@@ -248,11 +247,12 @@ namespace SynoLio.Results
         }
 
         /// <summary>
-        /// TableLoadingTasks stays null until LoadDataSet has run, so calling this first throws.
+        /// TableLoadingTasks stays null until LoadDataSet has run, so calling this first reports not
+        /// ready.
         /// </summary>
         public bool IsDataSetReady()
         {
-            if (!TableLoadingTasks.Any()) return false;
+            if (TableLoadingTasks == null || !TableLoadingTasks.Any()) return false;
             foreach (var task in TableLoadingTasks)
             {
                 if (task.IsCompleted) continue;

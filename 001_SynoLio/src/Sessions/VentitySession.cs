@@ -223,22 +223,25 @@ namespace SynoLio.Sessions
             // Reset calls, which replace those objects, do not affect this run.
             var modelRunStatus = new ModelRunStatus(runNumber, ModelInputDataTasks, ModelTimeSeriesDataTasks, myParameterSet);
             ModelRunStatusDictionary.Add(runNumber, modelRunStatus);
+            // The time control is taken now too, so a later SetModelTimeControl call does not
+            // change this run.
+            var timeControl = MyTimeControl;
 
             // Fire and forget: an exception thrown inside the run marks the run as an error.
-            Task.Run(() => RunScenarioTask(runNumber, randomSeed, modelRunStatus))
+            Task.Run(() => RunScenarioTask(runNumber, randomSeed, modelRunStatus, timeControl))
                 .ContinueWith(run => modelRunStatus.CurrentStatus = ModelRunStatusCodes.Error, TaskContinuationOptions.OnlyOnFaulted);
 
             return runNumber;
         }
 
-        private int RunScenarioTask(int runNumber, int randomSeed, ModelRunStatus modelRunStatus)
+        private int RunScenarioTask(int runNumber, int randomSeed, ModelRunStatus modelRunStatus, TimeControl timeControl)
         {
             modelRunStatus.CurrentStatus = ModelRunStatusCodes.Initializing;
             // Create an instance of the VENTITY model for execution. To start off with,
             //   the only information about the model structure is the list of entity types.
             //   There are concrete classes for each entity type. 
             RuntimeModel runtimeModel = MyVentityRuntimeGlobals.NewRuntimeModel(myRuntimeContext, null, "name", null,
-                "owner", DateTime.Now, MyTimeControl, randomSeed, myModelErrorKeeper);
+                "owner", DateTime.Now, timeControl, randomSeed, myModelErrorKeeper);
             modelRunStatus.RuntimeModel = runtimeModel;
 
             List<IModelInputData> loadedInputData = new List<IModelInputData>();
@@ -281,15 +284,15 @@ namespace SynoLio.Sessions
 
             // Requires a time control set earlier by one of the SetModelTimeControl methods;
             // otherwise this is null.
-            runtimeModel.ApplyTimeControlToModel(MyTimeControl);
+            runtimeModel.ApplyTimeControlToModel(timeControl);
 
             runtimeModel.ActiveRunConfig = new ModelRunConfig()
             {
-                InitialCalendarTime = MyTimeControl.CalendarStartTime,
-                FinalCalendarTime = MyTimeControl.CalendarEndTime,
-                InitialTime = MyTimeControl.RelativeStartTime,
-                FinalTime = MyTimeControl.RelativeEndTime,
-                UnitOfTime = MyTimeControl.UnitOfTime,
+                InitialCalendarTime = timeControl.CalendarStartTime,
+                FinalCalendarTime = timeControl.CalendarEndTime,
+                InitialTime = timeControl.RelativeStartTime,
+                FinalTime = timeControl.RelativeEndTime,
+                UnitOfTime = timeControl.UnitOfTime,
             };
 
             runtimeModel.FindDataTimeSlices();
@@ -369,8 +372,8 @@ namespace SynoLio.Sessions
         public void SetModelTimeControlRelative(double relativeStartTime, double relativeEndTime,
                                                 double relativeTimeStep, string unitOfTime)
         {
-            // Also updates the runtime context shared by every run in this session, including runs
-            // still executing.
+            // Also updates the runtime context shared by every run in this session. Runs already
+            // started keep the time control they took when they started.
             MyTimeControl = new TimeControl(unitOfTime, relativeStartTime, relativeEndTime, relativeTimeStep);
             MyRunConfig = new ModelRunConfig()
             {
