@@ -55,8 +55,8 @@ namespace SynoLio.Entity
     }
 
     /// <summary>
-    /// Reports at most once per entity. Across the model, counts 0 to 10 for this type and
-    /// aggregate are reported, and the eleventh message carries the suppression note. Beyond that
+    /// Reports at most once per entity. Across the model, counts 1 to 10 for this type and
+    /// aggregate are reported, and the tenth message carries the suppression note. Beyond that
     /// nothing is added, and the once flag is left unset.
     /// </summary>
     public void EmptyAggregateExeceptionWarning(string aggregatename, bool settozero = false)
