@@ -1,84 +1,89 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace SynoLio
 {
-  public static class VErrorStatusUtil
-  {
     /// <summary>
-    /// The larger underlying enum value wins, so the order of the VErrorStatus values decides which
-    /// status dominates.
+    /// Kind of a node in the model tree.
     /// </summary>
-    public static VErrorStatus MaxStatus(VErrorStatus status1, VErrorStatus status2)
+    public enum ModelTreeNodeType
     {
-      return (VErrorStatus)Math.Max((int)status1, (int)status2);
-    }
-  }
-
-  public static class IModelTreeNodeExtensions
-  {
-    /// <summary>
-    /// The search starts at the parent, so a Model node never returns itself. The result is null
-    /// when no ancestor is a Model.
-    /// </summary>
-    public static IModelTreeNode ParentModel(this IModelTreeNode modelTreeNode)
-    {
-        do
-            modelTreeNode = modelTreeNode.Parent;
-        while (modelTreeNode != null && modelTreeNode.TargetTreeNodeType != ModelTreeNodeType.Model);
-
-        return modelTreeNode;
-    }
-    public static IModelTreeNode ParentEntityType(this IModelTreeNode modelTreeNode)
-    {
-        do
-            modelTreeNode = modelTreeNode.Parent;
-        while (modelTreeNode != null && modelTreeNode.TargetTreeNodeType != ModelTreeNodeType.EntityType);
-
-        return modelTreeNode;
-    }
-
-    /// <summary>
-    /// Only this node is reset; its ancestors keep any status it raised earlier.
-    /// </summary>
-    public static void ClearErrorStatus(this IModelTreeNode modelTreeNode)
-    {
-      modelTreeNode.ErrorStatus = VErrorStatus.None;
+        Action,
+        ActionCause,
+        Aggregate,
+        Attribute,
+        Auxiliary,
+        Collection,
+        Component,
+        Conveyor,
+        Data,
+        Diagram,
+        EntityType,
+        Flow,
+        Macro,
+        Model,
+        ModelMap,
+        Plot,
+        Reference,
+        Stock,
+        TableFunction,
+        Trigger,
+        RichText,
+        Button,
+        Image,
+        Slider,
+        MultiSlider,
+        MultiChart,
+        VisualizationDefinition,
+        VisualizationMapping,
+        VisualizationViewer
     }
 
     /// <summary>
-    /// Yields lazily and excludes the node itself. Children are pushed in order, so the last child
-    /// of each node comes out first.
+    /// Restricts which child nodes are considered when searching by name.
     /// </summary>
-    public static IEnumerable<IModelTreeNode> GetAllDescendants(this IModelTreeNode modelTreeNode)
+    public enum NodeUsageType
     {
-      // Perform depth-first search to minimize size of stack.
-      var stack = new Stack<IModelTreeNode>(modelTreeNode.Children);
-      while (stack.Any())
-      {
-        var next = stack.Pop();
-        yield return next;
-        foreach (var child in next.Children)
-          stack.Push(child);
-      }
+        /// <summary>
+        /// OnlyNodeUsedInCodeGeneration narrows a name search to nodes used in code generation;
+        /// AnyUsage, the default, searches every child.
+        /// </summary>
+        OnlyNodeUsedInCodeGeneration,
+        AnyUsage
+    }
+
+    public interface IHasName
+    {
+        string Name { get; }
     }
 
     /// <summary>
-    /// Status only ever rises, because it is combined with the current value by max. The update
-    /// moves upward only while a node actually changes, so it stops at the first ancestor already
-    /// at that level or higher.
+    /// Read-only view of a tree node; IModelTreeNode extends it with a settable Parent and an error
+    /// status.
     /// </summary>
-    public static void UpdateErrorStatus(this IModelTreeNode modelTreeNode, VErrorStatus status)
+    public interface IReadOnlyModelTreeNode : IHasName
     {
-      status = VErrorStatusUtil.MaxStatus(status, modelTreeNode.ErrorStatus);
-      if (modelTreeNode.ErrorStatus != status)
-      {
-        modelTreeNode.ErrorStatus = status;
-        var parent = modelTreeNode.Parent;
-        if (parent != null)
-          parent.UpdateErrorStatus(status);
-      }
+        string RuntimeName { get; }
+        IModelTreeNode Parent { get; }
+        IModelTreeNode Root { get; }
+        IEnumerable<IModelTreeNode> Children { get; }
+        ModelTreeNodeType TargetTreeNodeType { get; }
+        IModelTreeNode SecondaryTreeNode { get; }
+        bool IsBuiltIn { get; }
+        /// <summary>
+        /// Returns a single node, while GetChildNodesByName returns every child with the name, so
+        /// use the latter when names can repeat.
+        /// </summary>
+        IModelTreeNode GetChildNodeByName(string name, NodeUsageType usedIn = NodeUsageType.AnyUsage);
+        IEnumerable<IModelTreeNode> GetChildNodesByName(string name, NodeUsageType nodeUsage = NodeUsageType.AnyUsage);
     }
-  }
+
+    public interface IModelTreeNode : IReadOnlyModelTreeNode, IHasName
+    {
+        /// <summary>
+        /// Hides the read-only Parent with a settable one, so both properties refer to the same
+        /// parent.
+        /// </summary>
+        new IModelTreeNode Parent { get; set; }
+        VErrorStatus ErrorStatus { get; set; }
+    }
 }
