@@ -127,7 +127,7 @@ namespace SynoLio
 				}
 				if (prob >= 0.0 && prob <= 1.0 && n >= 1)
 				{
-					return Binomial.Sample(this.randomSource, prob, (int)n);
+					return Binomial.Sample(this.randomSource, prob, n);
 				}
 				else
 				{

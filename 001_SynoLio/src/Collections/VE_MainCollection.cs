@@ -199,8 +199,7 @@ namespace SynoLio.Collections
         {
             get
             {
-                VE_EntityTypeBase[] retVal = AllContainedEntitiesDictionaryU.Values.ToArray();
-                return retVal;
+                return AllContainedEntitiesDictionaryU.Values.ToArray();
             }
         }
 

@@ -591,7 +591,7 @@ namespace SynoLio.Entity
 
         // If the main collection rejects the entity, configuration stops here. Sub-collections are
         // not joined, the active window is not reset and HasBeenInternallyConfigured stays false.
-        if (!MyRuntimeModel.MyMainCollectionManager.AddToMainCollection(MainCollectionIndex(), entuid, (VE_EntityTypeBase)this))
+        if (!MyRuntimeModel.MyMainCollectionManager.AddToMainCollection(MainCollectionIndex(), entuid, this))
         {
           return;
         }

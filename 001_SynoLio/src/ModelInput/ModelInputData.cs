@@ -761,8 +761,7 @@ namespace SynoLio.ModelInput
                     entityName = keyStrings[0] + "|" + keyStrings[1] + "|" + keyStrings[2] + "|" + keyStrings[3];
                     break;
             }
-            EntityKey entityKey = new EntityKey { Name = entityName, UId = entityKeyIndex, Time = time, CalendarTime = calendarTime };
-            return entityKey;
+            return new EntityKey { Name = entityName, UId = entityKeyIndex, Time = time, CalendarTime = calendarTime };
         }
         /// <summary>
         /// Unlike BuildEntityKey, time starts at double.MinValue and only key attribute columns are
@@ -824,8 +823,7 @@ namespace SynoLio.ModelInput
                     entityName = keyStrings[0] + "|" + keyStrings[1] + "|" + keyStrings[2] + "|" + keyStrings[3];
                     break;
             }
-            EntityKey entityKey = new EntityKey { Name = entityName, UId = entityKeyIndex, Time = time, CalendarTime = calendarTime };
-            return entityKey;
+            return new EntityKey { Name = entityName, UId = entityKeyIndex, Time = time, CalendarTime = calendarTime };
         }
 
         /// <summary>

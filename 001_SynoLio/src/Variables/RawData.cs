@@ -197,7 +197,7 @@ namespace SynoLio.Variables
             {
                 if (!AlignedValues[i].Equals(Double.NaN))
                 {
-                    lastvalue = (double)AlignedValues[i];
+                    lastvalue = AlignedValues[i];
                     break;
                 }
             }
@@ -205,7 +205,7 @@ namespace SynoLio.Variables
             {
                 if (!AlignedValues[i].Equals(Double.NaN))
                 {
-                    lastvalue = (double)AlignedValues[i];
+                    lastvalue = AlignedValues[i];
                 }
                 AlignedValues[i] = lastvalue;
             }
@@ -222,7 +222,7 @@ namespace SynoLio.Variables
             {
                 if (!AlignedValues[i].Equals(Double.NaN))
                 {
-                    lastvalue = (double)AlignedValues[i];
+                    lastvalue = AlignedValues[i];
                     break;
                 }
             }
@@ -230,7 +230,7 @@ namespace SynoLio.Variables
             {
                 if (!AlignedValues[i].Equals(Double.NaN))
                 {
-                    lastvalue = (double)AlignedValues[i];
+                    lastvalue = AlignedValues[i];
                 }
                 AlignedValues[i] = lastvalue;
             }
