@@ -369,10 +369,10 @@ namespace VentityRuntimeFunctions
 
             if (demandisinteger)
             {
-                double[] tempallocatijson = BalanceToWhole(allocationAmount, requestedAmount);
+                double[] wholeAllocation = BalanceToWhole(allocationAmount, requestedAmount);
                 for (int ii = 0; ii < len; ii++)
                 {
-                    allocationAmount[ii] = tempallocatijson[ii];
+                    allocationAmount[ii] = wholeAllocation[ii];
                 }
             }
 
@@ -413,10 +413,10 @@ namespace VentityRuntimeFunctions
 
             if (demandisinteger)
             {
-                double[] tempallocatijson = BalanceToWhole(demandAllocation, demandAmount);
+                double[] wholeAllocation = BalanceToWhole(demandAllocation, demandAmount);
                 for (int ii = 0; ii < nDemandPrices; ii++)
                 {
-                    demandAllocation[ii] = tempallocatijson[ii];
+                    demandAllocation[ii] = wholeAllocation[ii];
                 }
             }
 
@@ -454,10 +454,10 @@ namespace VentityRuntimeFunctions
 
             if (supplyisinteger)
             {
-                double[] tempallocatijson = BalanceToWhole(supplyAllocation, supplyAmount);
+                double[] wholeAllocation = BalanceToWhole(supplyAllocation, supplyAmount);
                 for (int ii = 0; ii < nSupplyPrices; ii++)
                 {
-                    supplyAllocation[ii] = tempallocatijson[ii];
+                    supplyAllocation[ii] = wholeAllocation[ii];
                 }
             }
 
@@ -555,17 +555,17 @@ namespace VentityRuntimeFunctions
             // The 0.02 margin absorbs float error, so 2.999 becomes 3 but 3.5 becomes 3, never 4.
             balanceAmount = Math.Truncate(balanceAmount + 0.02); // used to be round but the whole amount cannot go over  (take into account rounding) 
 
-            double[] returnjson = new double[incominglen];
+            double[] wholeShares = new double[incominglen];
             double[] decimalremain = new double[incominglen];
             int[] index = new int[incominglen];
             for (int itincoming = 0; itincoming < incominglen; itincoming++)
             {
-                returnjson[itincoming] = Math.Truncate(incoming[itincoming]);
+                wholeShares[itincoming] = Math.Truncate(incoming[itincoming]);
                 // This value is truncated minus original, so it is negative. An ascending sort
                 // therefore puts the largest fractions first; for example, 1.7 gives -0.7, which
                 // comes before 2.2, which gives -0.2.
-                decimalremain[itincoming] = returnjson[itincoming] - incoming[itincoming];
-                balanceAmount -= returnjson[itincoming];
+                decimalremain[itincoming] = wholeShares[itincoming] - incoming[itincoming];
+                balanceAmount -= wholeShares[itincoming];
                 index[itincoming] = itincoming;
             }
 
@@ -576,11 +576,11 @@ namespace VentityRuntimeFunctions
                     break;
 
                 int indexitem = index[itincoming];
-                returnjson[indexitem]++;
+                wholeShares[indexitem]++;
                 balanceAmount -= 1;
             }
 
-            return returnjson;
+            return wholeShares;
         }
     }
 }
