@@ -130,14 +130,14 @@ namespace JalsaRio {
             // them by index rebuilds the text.
             var delimArray = text.Where(ch => delimiters.Contains(ch)).ToArray();
             //In a list, add the substrings with delimiters added between for each pair created by the split
-            var intercalae = new List<string>();
+            var intercalated = new List<string>();
             for (int i = 0; i < delimArray.Length; i++) {
-                intercalae.Add(subStrings[i]);
-                intercalae.Add(delimArray[i].ToString());
+                intercalated.Add(subStrings[i]);
+                intercalated.Add(delimArray[i].ToString());
             }
             //Add the last component
-            intercalae.Add(subStrings[subStrings.Length - 1]);
-            return intercalae.ToArray();
+            intercalated.Add(subStrings[subStrings.Length - 1]);
+            return intercalated.ToArray();
         }//end SplitWithDelimiters
 
 

@@ -10,19 +10,19 @@ namespace JalsaRio {
         public static string GetPost(string url, string agent, params string[] postdata) {
             string returnStr;
 
-            string Metadata = string.Empty;
+            string postBody = string.Empty;
             // postdata holds name/value pairs in order and must have an even, nonzero length; only
             // values are URL-encoded. ("q","a b","n","1") gives "q=a+b&n=1".
             for (int i = 0; i < postdata.Length; i += 2) { //incl. tag
-                string encodedURL = WebUtility.UrlEncode(postdata[i + 1]);
-                Metadata = Metadata + "&" + postdata[i]
-                    + "=" + encodedURL;
+                string encodedValue = WebUtility.UrlEncode(postdata[i + 1]);
+                postBody = postBody + "&" + postdata[i]
+                    + "=" + encodedValue;
             }
             // Drops the '&' added before the first pair.
-            Metadata = Metadata.Remove(0, 1);
+            postBody = postBody.Remove(0, 1);
 
             //Encode the parameters as form data
-            byte[] formData = new ASCIIEncoding().GetBytes(Metadata);
+            byte[] formData = new ASCIIEncoding().GetBytes(postBody);
 
             //First, the outgoing request
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);

@@ -16,9 +16,9 @@ namespace JalsaRio.ExtensionMethods
 		[System.Diagnostics.DebuggerStepThrough]
 		public static void Invoke(this Control control, MethodInvoker action)
 		{
-			// The cast picks Control.Invoke(Delegate) and not this extension, which would
-			// otherwise call itself.
-			control.Invoke((Delegate)action);
+			// Control.Invoke(Delegate) is an instance method, so it is chosen before this
+			// extension and the call does not recurse.
+			control.Invoke(action);
 		}
 
 		/// <summary>
