@@ -157,7 +157,7 @@ namespace VentityGlobals
         {
             // Draws from the shared source, so seeding through DistroRandomSource.Reset makes
             // results repeatable.
-            return Convert.ToDouble(MathNet.Numerics.Distributions.Normal.Sample( VentityGlobals.DistroRandomSource.Instance.StandardSource,mean, sttdev));
+            return MathNet.Numerics.Distributions.Normal.Sample( VentityGlobals.DistroRandomSource.Instance.StandardSource,mean, sttdev);
         }
     }
 
