@@ -80,7 +80,7 @@ namespace JalsaRio.ExtensionMethods
 			{
 				// A missing or unparsable attribute gives 0, so a stored 0 cannot be told from a
 				// failure.
-				return float.Parse(elem.Attribute(attname).Value.ToString(), NumberFormatInfo.InvariantInfo);
+				return float.Parse(elem.Attribute(attname).Value, NumberFormatInfo.InvariantInfo);
 			}
 			catch
 			{
@@ -95,7 +95,7 @@ namespace JalsaRio.ExtensionMethods
 			try
 			{
 				// Overflow, missing or bad text all give 0.
-				value = int.Parse(elem.Attribute(attributename).Value.ToString(), NumberFormatInfo.InvariantInfo);
+				value = int.Parse(elem.Attribute(attributename).Value, NumberFormatInfo.InvariantInfo);
 			}
 			catch
 			{
