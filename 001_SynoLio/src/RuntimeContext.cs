@@ -76,8 +76,7 @@ namespace SynoLio
                 atme.UnitOfTime != runConfig.UnitOfTime ||
                 atme.IsRelativeTime == runConfig.UsingCalendarTime ||
                 atme.RelativeTimeStep != runConfig.Timestep) {
-                var tc = new TimeControl(runConfig);
-                ActiveTimeControl = tc;
+                ActiveTimeControl = new TimeControl(runConfig);
             }
             return ActiveTimeControl;
         }

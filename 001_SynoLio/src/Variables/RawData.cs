@@ -178,8 +178,7 @@ namespace SynoLio.Variables
                     }
                     else
                     {
-                        double si1 = si.Interpolate(timePoints[i]);
-                        AlignedValues[i] = si1;
+                        AlignedValues[i] = si.Interpolate(timePoints[i]);
                     }
                 }
             }
